@@ -221,10 +221,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
                 if (System.Environment.GetCommandLineArgs().Length > 1)
                 {
                     // Index 0 of GetCommandLineArgs is the executable path, so more than one entry
-                    // means files were passed; the whole array, path included, goes to the running
-                    // copy.
+                    // means files were passed; only the files (e.Args) go to the running copy.
                     StartIpcClient(path.ToString(), mcl_client_ipc_name);
-                    IpcRemoteObject.Send(System.Environment.GetCommandLineArgs());
+                    IpcRemoteObject.Send(e.Args);
                 }
 
                 // 多重起動対策　プロセスが起動していたら何もせず終了する

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;

@@ -7,15 +7,12 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Pelvitia.MyCloudBoard.Device.Common;
-using Pelvitia.MyCloudBoard.Device.Common.Utility;
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Component;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages;
-using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Windows;
 using System.Windows.Data;
 /*----------------------------------------------------------------------------*/
 /*----------------------------------------------------------------------------*/

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Actions;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Processings;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Rest;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting;
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
@@ -426,7 +424,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
             {
                 return InternalResultType.Normal;
             }
-            if (DDCCode.AttachMIME.Image != DDCCode.FileName2MimeType(attachData.DDC_attach_fileName))
+            if (!DDCCode.IsImage(DDCCode.FileName2MimeType(attachData.DDC_attach_fileName)))
             {
                 return InternalResultType.Normal;
             }

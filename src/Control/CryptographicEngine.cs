@@ -12,7 +12,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
     /// </summary>
     public static class CryptographicEngine
     {
-        public static Windows.Storage.Streams.IBuffer Decrypt(CryptographicKey key, Windows.Storage.Streams.IBuffer data, Windows.Storage.Streams.IBuffer iv)
+        public static IBuffer Decrypt(CryptographicKey key, IBuffer data, IBuffer iv)
         {
             SymmetricAlgorithm algo = key.Provider.Algorithm;
             byte[] buffer = (data as PortingBuffer).Buffer; byte[] resultBuffer;
@@ -40,7 +40,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
             }
             return new PortingBuffer(resultBuffer);
         }
-        public static Windows.Storage.Streams.IBuffer Encrypt(CryptographicKey key, Windows.Storage.Streams.IBuffer data, Windows.Storage.Streams.IBuffer iv)
+        public static IBuffer Encrypt(CryptographicKey key, IBuffer data, IBuffer iv)
         {
             SymmetricAlgorithm algo = key.Provider.Algorithm;
             byte[] buffer = (data as PortingBuffer).Buffer; byte[] resultBuffer;

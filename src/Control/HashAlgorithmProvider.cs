@@ -1,4 +1,3 @@
-using Windows.Security.Cryptography.Core;
 using System;
 using System.Security.Cryptography;
 
@@ -9,7 +8,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
         private HashAlgorithm internalAlgorithm;
         public uint HashLength { get; set; }
 
-        public Windows.Storage.Streams.IBuffer HashData(Windows.Storage.Streams.IBuffer data)
+        public IBuffer HashData(IBuffer data)
         {
             PortingBuffer buffer = data as PortingBuffer; PortingBuffer resultBuffer;
             // Any other IBuffer type, or null, is rejected.

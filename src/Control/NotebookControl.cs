@@ -8,11 +8,9 @@ using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Rest;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Argument;
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
 using System.Drawing.Imaging;
 
-using Windows.Storage;
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
 {
     /// <summary>

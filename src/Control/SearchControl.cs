@@ -8,7 +8,7 @@ using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using JsonUtility = Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.JsonUtility;
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Rest;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
 {

@@ -895,7 +895,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                 }
                 LocalCacheManager.ReleaseTagListUpdate(tagId);
 
-                if (editTag != null && TagSyncStatus.Unsynchronized == editTag.DDC_tlist_status)
+                if (editTag != null && TagSyncStatus.WaitRegist == editTag.DDC_tlist_status)
                 {
                     DataControlResultType createResultType;
                     try

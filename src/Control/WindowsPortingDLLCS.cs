@@ -39,6 +39,36 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
         }
 
     }
+
+    /// <summary>
+    /// アカウント情報取得結果クラス
+    /// </summary>
+    public class AccountResultEntity
+    {
+        Common.DDCCode.DataControlResultType _Result;
+        /// <summary>
+        /// 処理結果
+        /// </summary>
+        public Common.DDCCode.DataControlResultType Result { get { return _Result; } }
+
+        Data.AccountInfo _AccountInfo;
+        /// <summary>
+        /// 取得したアカウント情報
+        /// </summary>
+        public Data.AccountInfo AccountInfo { get { return _AccountInfo; } }
+
+        /// <summary>
+        /// アカウント情報取得結果クラスのコンストラクタ
+        /// </summary>
+        /// <param name="result">処理結果</param>
+        /// <param name="accountInfo">取得したアカウント情報</param>
+        public AccountResultEntity(Common.DDCCode.DataControlResultType result, Data.AccountInfo accountInfo)
+        {
+            _Result = result;
+            _AccountInfo = accountInfo;
+        }
+
+    }
 }
 
 #endregion

@@ -1,8 +1,6 @@
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.RestAccess;
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.RestAccess;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Data {
     //ノート選択画面リストデータ抽象クラス

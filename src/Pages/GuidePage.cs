@@ -9,11 +9,7 @@ using System.Windows.Media.Imaging;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Networks;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Scanner;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.ScanProgress;
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Common.Exceptions;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 {

@@ -8,7 +8,6 @@ using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Rest;
-using Pelvitia.MyCloudBoard.Device.Desktop.Logger;
 using System.Collections.Generic;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Dialogs;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
@@ -19,7 +18,6 @@ using System.Threading.Tasks;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media.Effects;
-using Pelvitia.MyCloudBoard.Client;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 {
@@ -619,7 +617,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 // 検索処理
                 SearchResultEntity resultEntity = SearchControl.SearchTagAsync(condition, true);
 
-                if (resultEntity.Result == SearchResultEntity.RESULT.OK && resultEntity.resultNotebookList != null && 0 < resultEntity.resultNotebookList.Count)
+                if (resultEntity.Result == DDCCode.DataControlResultType.Normal && resultEntity.resultNotebookList != null && 0 < resultEntity.resultNotebookList.Count)
                 {
                     _StoreData = new List<NotebookListData>(resultEntity.resultNotebookList);
                 }

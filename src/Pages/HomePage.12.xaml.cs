@@ -12,11 +12,8 @@ using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Dialog;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Logging;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.Logging;
 using System.Windows.Interop;
 
 /*********************************
@@ -40,6 +37,16 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             Pattern2,
             Pattern3
         }
+
+        /// <summary>
+        /// タグ追加処理の編集後タグリスト
+        /// </summary>
+        private List<TagEditDataSource> afterEditList;
+
+        /// <summary>
+        /// タグ追加処理の対象ノートリスト
+        /// </summary>
+        private List<NotebookListData> selectNoteList;
 
         #region メソッド
 
@@ -293,7 +300,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                         pCond.AddTagList(SessionEntity.HomePageBrowseTagId, true);
 
                         SearchResultEntity pResult = SearchControl.SearchTagAsync(pCond, true);
-                        if (pResult.Result == DDCCode.ReturnType.OK && pResult.resultNotebookList != null)
+                        if (pResult.Result == DDCCode.DataControlResultType.Normal && pResult.resultNotebookList != null)
                         {
                             // An empty or failed result leaves the previous _StoreData unchanged.
                             if (0 < pResult.resultNotebookList.Count)

@@ -5,16 +5,12 @@ using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.BL;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.ReplacementDictionary;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Controls;
-using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Control;
-using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Control.Data;
 using System.Linq;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
@@ -29,7 +25,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void noteListPanel_DisplayCompleted(Control.NoteListPanel sender, EventArgs e)
+        private void noteListPanel_DisplayCompleted(NoteListPanel sender, EventArgs e)
         {
             //リストのソートが更新順・閲覧順の場合、リストの状態はリセットする。
             if (SessionEntity.SortingKey == DDCCode.SortingKey.LASTUPDATE_DESCENDING || 
@@ -131,7 +127,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             return pageState;
         }
 
-        private void noteListPanel_DoubleClick(Control.NoteListPanel sender, NoteListPanel.DoubleClickEventArgs e)
+        private void noteListPanel_DoubleClick(NoteListPanel sender, NoteListPanel.DoubleClickEventArgs e)
         {
             // 「ノート本」ボタン
             if (e.DoubleClickedNote.ListData.IsNotebook)
@@ -209,7 +205,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             }
         }
 
-        private void NoteListPanel_NoteSelectedChanged(Control.NoteListPanel sender, Control.NoteListPanel.SelectedChangedEventArgs e, List<AbstractListData> addItemList, List<AbstractListData> removeItemList)
+        private void NoteListPanel_NoteSelectedChanged(NoteListPanel sender, NoteListPanel.SelectedChangedEventArgs e, List<AbstractListData> addItemList, List<AbstractListData> removeItemList)
         {
             // In Summarize mode the items are tags; in every other mode they are notebooks. Each
             // kind keeps its own selection list.

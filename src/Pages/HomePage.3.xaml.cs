@@ -1,7 +1,6 @@
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.TaskEngine;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Dialogs;
@@ -357,14 +356,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages {
 				return;
 			}
 
-			// The post runs off the UI thread, and the list read at click time is what gets
-			// posted.
+			// DoFavorite runs off the UI thread, on the list read at click time.
 			Task.Factory.StartNew(() => {
-				TaskRunner.RunForBackgroundSpecial(
-					delegate {
-						return RegisterFavorite.CreateAndPost(selectNoteList);
-					},
-				null);
+				this.DoFavorite(selectNoteList);
 			});
 		}
 
@@ -647,7 +641,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages {
 							// Results count only when the search is NORMAL and non-empty; any
 							// other outcome shows an empty list with a count of 0. For example, 12
 							// matching notes give NotebookNum 12.
-							if (searchResult.Result == DDCCode.SearchResult.NORMAL
+							if (searchResult.Result == DDCCode.DataControlResultType.Normal
 								&& searchResult.resultNotebookList != null
 								&& 0 < searchResult.resultNotebookList.Count) {
 

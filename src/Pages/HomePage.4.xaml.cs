@@ -772,5 +772,53 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 }
             });
         }
+
+        /// <summary>
+        /// ファイルを選択してノート作成
+        /// </summary>
+        public void CreateNoteFromSelectFiles()
+        {
+            DDCCode.CFJMemberClassType memberClass = DDCCode.CFJMemberClassType.Basic;
+            try
+            {
+                UserSettingEntity userInfo = UserSettingManager.GetCurrentUser();
+                if (userInfo != null)
+                {
+                    memberClass = userInfo.MemberClass;
+                }
+            }
+            catch
+            {
+            }
+
+            Microsoft.Win32.OpenFileDialog fileDialog = new Microsoft.Win32.OpenFileDialog();
+            fileDialog.Multiselect = true;
+            fileDialog.Filter = DDCCode.GetSupportFileFilter(memberClass);
+            fileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+            if (fileDialog.ShowDialog() != true)
+            {
+                return;
+            }
+
+            // 選択ファイルはドキュメント受け取りと同じ処理でノート登録する
+            MainWindow.GetInstance().RecieveFile(new RemoteObject.RemoteEventArgs(fileDialog.FileNames));
+        }
+
+        /// <summary>
+        /// フォルダを選択してノート作成
+        /// </summary>
+        public void CreateNoteFromSelectFolder()
+        {
+            Forms.FolderBrowserDialog folderSel = new Forms.FolderBrowserDialog();
+            folderSel.Description = ResourceManager.GetMessage("LABEL_SELECT_FOLDER");
+            folderSel.SelectedPath = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+            if (folderSel.ShowDialog() != Forms.DialogResult.OK)
+            {
+                return;
+            }
+
+            // フォルダ登録
+            this.RegistFolder(folderSel.SelectedPath);
+        }
     }
 }

@@ -14,9 +14,8 @@ using System.Windows.Resources;
 using System.Windows.Markup;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Entity;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
@@ -136,116 +135,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
       }
 
       // 非同期でタグを付与する
+      this.afterEditList = afterEditList;
+      this.selectNoteList = selectNoteList;
       Task tagAddTask = Task.Factory.StartNew(() =>
       {
-        //全道具のタグを編集する
-        foreach(NotebookListData data in selectNoteList)
-        {
-          // 道具のタグ取得
-          NoteData noteEditData = NotebookControl.GetNotebookDataAsync(data.DDC_nlist_notebookId);
-
-          // 道具のタグが1つでも全件処理中の場合は編集をしない
-          bool stat = false;
-          foreach (TagEditDataSource afterEditData in noteEditData.use_tag_list)
-          {
-            // If any tag already carries the pending-removal marker (WaitArrange with the APP0033
-            // comment), this notebook is skipped so an unsynced bulk edit is not layered on top.
-            if ((afterEditData.Status == TagSyncStatus.WaitArrange) && 
-                (afterEditData.UpdateComment == ResourceManager.GetMessage("APP0033")))
-            {
-              stat = true;
-            }
-          }
-          if (stat)
-          {
-            continue;
-          }
-
-         foreach (TagEditDataSource afterEditData in noteEditData.use_tag_list)
-         {
-            string tagText = afterEditData.TagText;
-            TagSyncStatus tagStatus = afterEditData.Status;
-  
-            // Tags being deleted or in error are not part of the comparison.
-            if ((tagStatus == TagSyncStatus.WaitDelete) ||
-                (tagStatus == TagSyncStatus.UnderDelete) ||
-                (tagStatus == TagSyncStatus.DataError))
-            {
-              continue;
-            }
-  
-            // 差分を確認
-            int i = 0;
-            for (i = 0; i < afterEditList.Count; ++i)
-            {
-              if (tagText == afterEditList[i].TagText)
-              {
-                break;
-              }
-            }
-            // i equals Count only when no edited tag matched.
-            if (i == afterEditList.Count)
-            {
-              // 存在しない場合、冗長でなければ削除
-              if (!afterEditData.IsIntelligencPoint)
-              {
-                // Removal is recorded only as this marker pair. It is the same pair the check
-                // above looks for, so the notebook is left alone by later edits until it syncs.
-                afterEditData.Status = TagSyncStatus.WaitArrange;
-                afterEditData.UpdateComment = ResourceManager.GetMessage("APP0033"); // 全件処理中
-              }
-            }
-          }
-  
-          // 追加タグがあれば、追加
-          foreach (TagEditDataSource chkData in afterEditList)
-          {
-            bool isExist = false;
-            // The search covers every tag, including those being deleted or in error. Such a tag
-            // is never re-added while it still sits in the list.
-            foreach (TagEditDataSource addData in noteEditData.use_tag_list)
-            {
-              if (chkData.TagText == addData.TagText)
-              {
-                isExist = true;
-                break;
-              }
-            }
-
-            if (!isExist)
-            {
-              TagEditDataSource addEditData = new TagEditDataSource();
-  
-              addEditData.TagText = chkData.TagText;
-  
-              bool isPlaced = false;
-              // This scans rows from 1 and columns 1 to DISPLAY_TAG_COUNT and takes the first free
-              // cell. The row count is unbounded, so the loop always finds a cell. Each added tag
-              // joins use_tag_list, so the next one sees its cell as taken.
-              for (int viewPosY = 1; !isPlaced; viewPosY++)
-              {
-                for (int viewPosX = 1; viewPosX <= (TagEditPage.DISPLAY_TAG_COUNT); viewPosX++)
-                {
-                    TagEditDataSource usedData = noteEditData.use_tag_list.Find(p => (p.ViewPositionX == viewPosX && p.ViewPositionY == viewPosY));
-                    if (usedData == null)
-                    {
-                       addEditData.ViewPositionX = viewPosX;
-                       addEditData.ViewPositionY = viewPosY;
-                       isPlaced = true;
-                       break;
-                    }
-                 }
-              }
-
-              // Status is not set here, so the new entry keeps the type's default.
-              addEditData.UpdateComment = ResourceManager.GetMessage("APP0031");
-              noteEditData.use_tag_list.Add(addEditData);
-            }
-          }
-
-          // 更新
-          NotebookControl.UpdateNotebookDataAsync(noteEditData);
-        }
+        this.AddTagS();
       });
     }
 
@@ -361,7 +255,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
           SearchResultEntity resultEntity = SearchControl.SearchTagAsync(newTagCondition, true);
           // On a failed search the session selection is unchanged, but _SelectTagIdList has
           // already lost the removed tags.
-          if (resultEntity.Result == SearchResult.SearchResultOk)
+          if (resultEntity.Result == DataControlResultType.Normal)
           {
             foreach (NotebookListData addItem in resultEntity.resultNotebookList)
             {
@@ -393,7 +287,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
           SessionEntity.RemoveAllSelectedNotebookListData();
           // 検索条件を元に再検索する。
           SearchResultEntity resultEntity = SearchControl.SearchTagAsync(newTagCondition, true);
-          if (resultEntity.Result == SearchResult.SearchResultOk)
+          if (resultEntity.Result == DataControlResultType.Normal)
           {
             foreach (NotebookListData addItem in resultEntity.resultNotebookList)
             {
@@ -426,7 +320,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         }
         // 検索条件を元に再検索する。
         SearchResultEntity resultEntity = SearchControl.SearchTagAsync(tmpTagCondition, true);
-        if (resultEntity.Result == SearchResult.SearchResultOk)
+        if (resultEntity.Result == DataControlResultType.Normal)
           {
             foreach (NotebookListData addItem in resultEntity.resultNotebookList)
             {

@@ -7,10 +7,9 @@ using System.Windows.Documents;
 
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
-using Pelvitia.MyCloudBoard.Device.Desktop.Util;
 using System.Windows.Threading;
 
 
@@ -34,7 +33,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         {
             // The toolbar is only touched while HomePage is MainWindow's current page. Calls made
             // from another page return without changing anything.
-            if (typeof(HomePage) != Desktop.MainWindow.GetInstance().GetCurrentPageType())
+            if (typeof(HomePage) != Pages.MainWindow.GetInstance().GetCurrentPageType())
             {
                 return;
             }
@@ -427,7 +426,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 // The tag dialog is anchored to MainWindow's SelectTagCustomButton and receives
                 // the current tag list and browse tag. Its result comes back through
                 // OnTagSelectFinish.
-                var sd = new TagSelectDialog(Desktop.MainWindow.GetInstance().SelectTagCustomButton, _BrowseTagList, _CurrentBrowseTag, _IsTextDots + 120);
+                var sd = new TagSelectDialog(Pages.MainWindow.GetInstance().SelectTagCustomButton, _BrowseTagList, _CurrentBrowseTag, _IsTextDots + 120);
                 sd.OnTagSelectFinish += OnTagSelectFinish;
                 sd.Show();
             }

@@ -15,7 +15,6 @@ using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Log;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages;
@@ -28,7 +27,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
     /// <summary>
     /// ホームページクラス
     /// </summary>
-    public partial class HomePage : System.Windows.Controls.UserControl, IDisposable, System.Windows.Markup.IComponentConnector
+    public partial class HomePage : System.Windows.Controls.UserControl, IDisposable
     {
         /// <summary>
         /// タグ削除処理（非同期処理）
@@ -84,7 +83,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     {
                         var noteId = data.NotebookId;
                         NotebookListData noteList = null;
-                        if (LocalCacheManager.GetUpdateNoteListData(noteId, out noteList))
+                        if (LocalCacheManager.GetUpdateNoteListData(noteId, ref noteList))
                         {
                             try
                             {
@@ -412,7 +411,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                         foreach( var noteTag in tagListData.DDC_tlist_get_TagUseNoteDataList() )
                         {
                             NotebookListData listData = null;
-                            if( LocalCacheManager.GetUpdateNoteListData( noteTag.NotebookId, out listData ) )
+                            if( LocalCacheManager.GetUpdateNoteListData( noteTag.NotebookId, ref listData ) )
                             {
                                 try
                                 {
@@ -473,254 +472,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             return new Size(ft.Width, ft.Height);
         }
 
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/MCLClient;component/pages/homepage.xaml", System.UriKind.Relative);
-
-#line 1 "..\..\..\Pages\HomePage.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-
-#line default
-#line hidden
-        }
-
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.ParentGrid = ((System.Windows.Controls.Grid)(target));
-                    return;
-                case 2:
-                    this.ClientGrid = ((System.Windows.Controls.Grid)(target));
-                    return;
-                case 3:
-                    this.stackHomeResult = ((System.Windows.Controls.Grid)(target));
-
-#line 344 "..\..\..\Pages\HomePage.xaml"
-                    this.stackHomeResult.SizeChanged += new System.Windows.SizeChangedEventHandler(this.SizeChanged_NoteListPanel);
-
-#line default
-#line hidden
-                    return;
-                case 4:
-                    this.BottomInfoGrid = ((System.Windows.Controls.Grid)(target));
-                    return;
-                case 5:
-                    this.SelectNoteCount = ((System.Windows.Controls.Button)(target));
-                    return;
-                case 6:
-                    this.SelectNoteCountLabel = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-                case 7:
-                    this.FinishPBButton = ((System.Windows.Controls.Button)(target));
-
-#line 608 "..\..\..\Pages\HomePage.xaml"
-                    this.FinishPBButton.Click += new System.Windows.RoutedEventHandler(this.Click_FinishPBButton);
-
-#line default
-#line hidden
-                    return;
-                case 8:
-                    this.HomePageAppBar = ((System.Windows.Controls.Grid)(target));
-                    return;
-                case 9:
-                    this.GroupViewInProgressLabel = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-                case 10:
-                    this.BackAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 621 "..\..\..\Pages\HomePage.xaml"
-                    this.BackAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_BackButton);
-
-#line default
-#line hidden
-                    return;
-                case 11:
-                    this.GroupViewCurrentTagTextLabel = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-                case 12:
-                    this.CreateNoteAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 634 "..\..\..\Pages\HomePage.xaml"
-                    this.CreateNoteAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_CreateNoteAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 13:
-                    this.SyncAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 642 "..\..\..\Pages\HomePage.xaml"
-                    this.SyncAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_SyncAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 14:
-                    this.SyncProgressGrid = ((System.Windows.Controls.Grid)(target));
-                    return;
-                case 15:
-                    this.SyncAnimation = ((System.Windows.Controls.Control)(target));
-                    return;
-                case 16:
-                    this.SyncAnimationLabel = ((System.Windows.Controls.TextBlock)(target));
-                    return;
-                case 17:
-                    this.SearchAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 674 "..\..\..\Pages\HomePage.xaml"
-                    this.SearchAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_SearchAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 18:
-                    this.ServicerAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 682 "..\..\..\Pages\HomePage.xaml"
-                    this.ServicerAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_ServicerAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 19:
-                    this.AdvantageAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 690 "..\..\..\Pages\HomePage.xaml"
-                    this.AdvantageAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_AdvantageAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 20:
-                    this.CommentOnAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 708 "..\..\..\Pages\HomePage.xaml"
-                    this.CommentOnAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_CommentOnAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 21:
-                    this.CommentOffAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 723 "..\..\..\Pages\HomePage.xaml"
-                    this.CommentOffAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_CommentOffAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 22:
-                    this.FavoriteAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 738 "..\..\..\Pages\HomePage.xaml"
-                    this.FavoriteAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_FavoriteAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 23:
-                    this.TagEditAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 750 "..\..\..\Pages\HomePage.xaml"
-                    this.TagEditAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_TagEditAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 24:
-                    this.DeleteNoteAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 765 "..\..\..\Pages\HomePage.xaml"
-                    this.DeleteNoteAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_DeleteNoteAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 25:
-                    this.AllSelectAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 777 "..\..\..\Pages\HomePage.xaml"
-                    this.AllSelectAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_AllSelectAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 26:
-                    this.AllResetAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 789 "..\..\..\Pages\HomePage.xaml"
-                    this.AllResetAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_AllResetAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 27:
-                    this.SortAppBarButtonGrid = ((System.Windows.Controls.Grid)(target));
-                    return;
-                case 28:
-                    this.SortAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 810 "..\..\..\Pages\HomePage.xaml"
-                    this.SortAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_SortAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 29:
-                    this.ThumbnailViewAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 831 "..\..\..\Pages\HomePage.xaml"
-                    this.ThumbnailViewAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_ThumbnailViewAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 30:
-                    this.ListViewAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 843 "..\..\..\Pages\HomePage.xaml"
-                    this.ListViewAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_ListViewAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 31:
-                    this.GroupViewAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 855 "..\..\..\Pages\HomePage.xaml"
-                    this.GroupViewAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_GroupViewAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 32:
-                    this.NormalViewAppBarButton = ((System.Windows.Controls.Button)(target));
-
-#line 871 "..\..\..\Pages\HomePage.xaml"
-                    this.NormalViewAppBarButton.Click += new System.Windows.RoutedEventHandler(this.Click_NormalViewAppBarButton);
-
-#line default
-#line hidden
-                    return;
-                case 33:
-                    this.NewNoteGrid = ((System.Windows.Controls.Grid)(target));
-                    return;
-            }
-            this._contentLoaded = true;
-        }
-
         /// <summary>
         /// 一定時間待機後にアドバンテージボタンを有効化
         /// </summary>
@@ -740,39 +491,5 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 })).Wait();
             }));
         }
-
-        internal System.Windows.Controls.Grid ParentGrid;
-        internal System.Windows.Controls.Grid ClientGrid;
-        internal System.Windows.Controls.Grid stackHomeResult;
-        internal System.Windows.Controls.Grid BottomInfoGrid;
-        internal System.Windows.Controls.Button SelectNoteCount;
-        internal System.Windows.Controls.TextBlock SelectNoteCountLabel;
-        internal System.Windows.Controls.Button FinishPBButton;
-        private System.Windows.Controls.Grid HomePageAppBar;
-        private System.Windows.Controls.TextBlock GroupViewInProgressLabel;
-        internal System.Windows.Controls.Button BackAppBarButton;
-        private System.Windows.Controls.TextBlock GroupViewCurrentTagTextLabel;
-        internal System.Windows.Controls.Button CreateNoteAppBarButton;
-        internal System.Windows.Controls.Button SyncAppBarButton;
-        internal System.Windows.Controls.Grid SyncProgressGrid;
-        internal System.Windows.Controls.Control SyncAnimation;
-        internal System.Windows.Controls.TextBlock SyncAnimationLabel;
-        internal System.Windows.Controls.Button SearchAppBarButton;
-        internal System.Windows.Controls.Button ServicerAppBarButton;
-        internal System.Windows.Controls.Button AdvantageAppBarButton;
-        internal System.Windows.Controls.Button CommentOnAppBarButton;
-        internal System.Windows.Controls.Button CommentOffAppBarButton;
-        internal System.Windows.Controls.Button FavoriteAppBarButton;
-        internal System.Windows.Controls.Button TagEditAppBarButton;
-        internal System.Windows.Controls.Button DeleteNoteAppBarButton;
-        internal System.Windows.Controls.Button AllSelectAppBarButton;
-        internal System.Windows.Controls.Button AllResetAppBarButton;
-        private System.Windows.Controls.Grid SortAppBarButtonGrid;
-        internal System.Windows.Controls.Button SortAppBarButton;
-        internal System.Windows.Controls.Button ThumbnailViewAppBarButton;
-        internal System.Windows.Controls.Button ListViewAppBarButton;
-        internal System.Windows.Controls.Button GroupViewAppBarButton;
-        internal System.Windows.Controls.Button NormalViewAppBarButton;
-        internal System.Windows.Controls.Grid NewNoteGrid;
     }
 }

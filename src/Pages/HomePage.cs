@@ -18,8 +18,6 @@ using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.WCF;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.WCF.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Controls;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Dialogs;
@@ -261,7 +259,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
             this._IsProcessing = true;
 
-            NotebookListDataList selectListData = SessionEntity.SelectedNotebookListData;
+            List<NotebookListData> selectListData = SessionEntity.SelectedNotebookListData;
             // An empty selection returns before any confirmation or login check.
             if (selectListData.Count == 0)
             {
@@ -297,7 +295,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
             if (isTemporaryCheck)
             {
-                isOfflineMode = false;
+                isOfflineMode = true;
             }
             else
             {
@@ -397,11 +395,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     {
                         if (isOfflineMode)
                         {
-                            NotebookControl.DeleteOfflineNotebook(listData.DDC_nlist_notebookId);
+                            NotebookControl.DeleteNoteBookAsync(listData.DDC_nlist_notebookId, true);
                         }
                         else
                         {
-                            NotebookControl.DeleteOnlineNotebook(listData.DDC_nlist_notebookId);
+                            NotebookControl.DeleteNoteBookAsync(listData.DDC_nlist_notebookId, false);
                         }
                         deleteNum++;
                     }
@@ -489,7 +487,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         private void Click_CopyNoteAppBarButton(object sender, RoutedEventArgs args)
         {
             string errorMsg = null;
-            NotebookListDataList selectNoteList = SessionEntity.SelectedNotebookListData;
+            List<NotebookListData> selectNoteList = SessionEntity.SelectedNotebookListData;
             if (selectNoteList.Count == 0)
             {
                 this._IsProcessing = false;
@@ -512,11 +510,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                         // choice is made per note, so one selection can mix both.
                         if (Numbering.IsTemporaryId(listData.DDC_nlist_notebookId))
                         {
-                            NotebookControl.CopyOfflineNotebook(listData.DDC_nlist_notebookId);
+                            NotebookControl.CopyNoteBookAsync(listData, true);
                         }
                         else
                         {
-                            NotebookControl.CopyOnlineNotebook(listData.DDC_nlist_notebookId);
+                            NotebookControl.CopyNoteBookAsync(listData, false);
                         }
                     }
                     catch (DDCServerException ex)
@@ -569,6 +567,26 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 this._IsProcessing = false;
             },
             TaskScheduler.FromCurrentSynchronizationContext());
+        }
+
+        /// <summary>
+        /// 表示データ更新
+        /// </summary>
+        private void UpdateDataView()
+        {
+            // 一覧から消えたノートは選択から外す
+            foreach (NotebookListData listData in SessionEntity.SelectedNotebookListData.ToList())
+            {
+                NotebookListData cacheData = LocalCacheManager.GetNoteListData(listData.DDC_nlist_notebookId);
+                if (cacheData == null || cacheData.DDC_nlist_status == NotebookSyncStatus.WaitDelete || cacheData.DDC_nlist_status == NotebookSyncStatus.UnderDelete)
+                {
+                    SessionEntity.RemoveSelectedNotebookListData(listData);
+                }
+            }
+
+            // 同期完了時と同じくキャッシュから一覧を作り直す
+            this._IsProcessing = false;
+            this.FinishSynchromized();
         }
 
         /// <summary>
@@ -679,7 +697,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         {
             string errorMsg = null;
 
-            NotebookListDataList selectDataList = SessionEntity.SelectedNotebookListData;
+            List<NotebookListData> selectDataList = SessionEntity.SelectedNotebookListData;
 
             if (selectDataList.Count == 0)
             {
@@ -859,75 +877,30 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
             int maxCount = selectDataList.Count;
             int current = 0;
-            int writeSeq = 0;
             bool isDownloaded = false;
             // The progress range is 0 to the number of selected notes, and the step advances once
             // per note, not per file. For three notes, WDVI0014 first gets "3" and "0".
             ProgressDialog progress = new ProgressDialog(0, maxCount, ResourceManager.GetMessage("WDVI0014", maxCount.ToString(), current.ToString()));
-            // The holder is added through the dispatcher and removed in the continuation, which
-            // runs on the UI context.
+            // The dialog is shown through the dispatcher and closed by EndAllDownload in the
+            // continuation, which runs on the UI context.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
-                MainWindow.GetInstance().AddLongTaskHolder(progress);
+                progress.ShowDialog();
             }));
 
             Task.Factory.StartNew(() =>
             {
                 //1件毎にファイルダウンロード処理
-                foreach (NotebookListData selectData in selectDataList)
-                {
-                    //ノートブックを取得し、ノートブック単位で処理を行う
-                    NotebookData notebookData;
-                    notebookData = NotebookControl.LoadNotebook(selectData.DDC_nlist_notebookId, false);
-
-                    // Notes without body data are skipped without advancing the progress count.
-                    if (notebookData.DDC_notebook_BodyDataList == null)
-                    {
-                        continue;
-                    }
-
-                    foreach (BodyData bodyData in notebookData.DDC_notebook_BodyDataList)
-                    {
-                        string xmlData = bodyData.DDC_body_XMLData;
-
-                        List<DataObjectInfo> infoList = Utility.GetDataObjectInfoList(xmlData);
-
-                        foreach (DataObjectInfo info in infoList)
-                        {
-                            if (info.DataType == DataType.FILE)
-                            {
-                                ObjFileAccessor localObjectStore = ObjFileAccessor.GetObjectFileAccessor(info.ObjId, cacheFolder);
-                                string name = localObjectStore.FindFileName();
-
-                                writeSeq++;
-                                // writeSeq counts files across every selected note, not per note,
-                                // so the number passed as appendNumber keeps rising. With two
-                                // notes holding one and two files, the files get 1, 2 and 3 in
-                                // that order.
-                                string filePath = outFolder.GetFilePath(notebookData.DDC_notebook_notebookTitle, fileName: name, appendNumber: writeSeq);
-                                localObjectStore.CopyToAsync(filePath);
-                                isDownloaded = true;
-                                // Only the first FILE object found in each body is written. The
-                                // break leaves the rest of that body's objects and moves on to the
-                                // next body of the same note.
-                                break;
-                            }
-                        }
-                    }
-
-                    current++;
-                    progress.Value = current;
-                    progress.Message = ResourceManager.GetMessage("WDVI0014", maxCount.ToString(), current.ToString());
-                }
+                isDownloaded = this.DoAllDongwload(selectDataList, cacheFolder, outFolder, progress);
 
             }).ContinueWith((previousTask) =>
             {
-                MainWindow.GetInstance().RemoveLongTaskHolder(progress);
+                this.StopProgress();
 
                 if (previousTask.Exception != null)
                 {
-                    // Only the first flattened exception is shown before returning. The holder has
-                    // already been removed above.
+                    // Only the first flattened exception is shown before returning.
+                    progress.Close();
                     foreach (var e in previousTask.Exception.Flatten().InnerExceptions)
                     {
                         System.Windows.MessageBox.Show(MainWindow.GetInstance(), ResourceManager.GetMessage("WDVE0089", e.Message), ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Error);
@@ -936,16 +909,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     }
                 }
 
-                // WDVI0017 is shown when at least one file was written and WDVI0018 when none
-                // were.
-                if (isDownloaded)
-                {
-                    System.Windows.MessageBox.Show(MainWindow.GetInstance(), ResourceManager.GetMessage("WDVI0017"), ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Information);
-                }
-                else
-                {
-                    System.Windows.MessageBox.Show(MainWindow.GetInstance(), ResourceManager.GetMessage("WDVI0018"), ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Information);
-                }
+                // 進捗ダイアログを閉じて結果を表示
+                this.EndAllDownload(progress, isDownloaded);
 
                 this._IsProcessing = false;
             },

@@ -12,13 +12,9 @@ using Pelvitia.MyCloudBoard.Device.Desktop.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Popup;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
-using Pelvitia.MyCloudBoard.Device.Desktop.GroupControls;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Store;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Print;
 using ListDisplayMode = Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode.ListDisplayMode;
 using SortingKey = Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode.SortingKey;
 using TagSyncStatus = Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode.TagSyncStatus;
@@ -396,10 +392,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                         cond.AddTagList(SessionEntity.HomePageBrowseTagId, true);
                         SearchResultEntity tagResult = SearchControl.SearchTagAsync(cond, true);
 
-                        // Both enums are cast to int so the two result types compare by number. A
-                        // failed or empty search leaves _StoreData as the empty list created
+                        // A failed or empty search leaves _StoreData as the empty list created
                         // above.
-                        if (((int)tagResult.Result) == ((int)DesktopCommonResult.SUCCESS) && tagResult.resultNotebookList != null && 0 < tagResult.resultNotebookList.Count)
+                        if (tagResult.Result == DDCCode.DataControlResultType.Normal && tagResult.resultNotebookList != null && 0 < tagResult.resultNotebookList.Count)
                         {
                             // The notes are copied into a new list, so sorting _StoreData later
                             // does not reorder the search result's list.

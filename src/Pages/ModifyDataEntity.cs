@@ -1,6 +1,3 @@
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Notes;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Document;
-
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 {
     /// <summary>

@@ -9,12 +9,10 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Client.MCB;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Popup;
 using Control = System.Windows.Controls.Control;
 using DataFormats = System.Windows.DataFormats;
 using DragDropEffects = System.Windows.DragDropEffects;
@@ -883,7 +881,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                         {
                             if (IsCreateNewNotebook(_notebookId))
                             {
-                                DeleteNotebookAsync(true);
+                                DeleteNotebookAsync(true, false, false);
                             }
 
                             //リサイズファイルの場合は削除処理を加える
@@ -936,7 +934,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 App.InitThread();
 
                 //前のノートページへ戻る指定されれば変更点判定した結果がbool　 True　の保存モード
-                saveResult = SaveNotebook(false, true);
+                saveResult = SaveNotebook(false, true, false);
 
             }).ContinueWith(tt =>
             {
@@ -995,7 +993,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             if (IsCreateNewNotebook(_notebookId))
             {
                 // A new note already exists in the cache, so cancelling removes it from there.
-                DeleteNotebookAsync(true);
+                DeleteNotebookAsync(true, false, false);
             }
 
             // Cleared before going back.
@@ -1028,7 +1026,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         private void SizeChanged_LeftView(object sender, SizeChangedEventArgs e)
         {
             //ノートの写真ファイルの表示
-            SetLeftImageSize(_attachStorageFile);
+            SetLeftImageSize(_attachStorageFile, false);
         }
 
         // 写真エリアにマウスが入ったら写真編集操作領域を表示する

@@ -12,10 +12,8 @@ using Pelvitia.MyCloudBoard.Device.Desktop.Component;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data.ManualCreateTag;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Log;
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages

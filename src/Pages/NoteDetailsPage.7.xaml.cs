@@ -13,7 +13,6 @@ using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Dialogs;
 using System.Text;
-using Pelvitia.MyCloudBoard.Device.Desktop.Pages.InformationDialogs;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Controls;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages

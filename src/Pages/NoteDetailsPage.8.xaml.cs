@@ -4,19 +4,10 @@ using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.Log;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.IO;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Client.Request;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Client.Response;
 
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.UI;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Extension;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Document;
 
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Notes;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.FileManage;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting;
 
 using Pelvitia.MyCloudBoard.Device.Desktop.Component;
@@ -46,6 +37,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             Create,
             /// <summary> ノートブック更新 </summary>
             Update,
+            /// <summary> 更新を受信した共有ノートブック </summary>
+            Receive,
+            /// <summary> 処理なし </summary>
+            Nothing,
         }
 
         /// <summary>

@@ -15,15 +15,12 @@ using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Attribute;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.ImageControl;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.ImageControl;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 using Pelvitia.MyCloudBoard.Device.Desktop.Component;
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Dialog;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Controls;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
-using Pelvitia.MyCloudBoard.Device.Desktop.Log;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 {

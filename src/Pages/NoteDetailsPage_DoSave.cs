@@ -275,7 +275,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     Control.Data.AttachmentPropertyData attachProperty = null;
 
                     // 一覧表示の情報を更新
-                    if (Control.Cache.LocalCacheManager.GetUpdateNoteListData(_notebookId, out noteList))
+                    if (Control.Cache.LocalCacheManager.GetUpdateNoteListData(_notebookId, ref noteList))
                     {
                         if (0 < _notePageData.DDC_page_attachmentCount)
                         {
@@ -295,7 +295,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     if (ret)
                     {
                         UpdateNotebookAsync(false);
-                        if (Control.Cache.LocalCacheManager.GetUpdateNoteListData(_notebookId, out noteList))
+                        if (Control.Cache.LocalCacheManager.GetUpdateNoteListData(_notebookId, ref noteList))
                         {
                             Control.ListControl.UpdateNotebookListViewInfoAsync(noteList, _noteData, _writingPage, attachProperty);
                             Control.Cache.LocalCacheManager.ReleaseNotebookListUpdate(_notebookId);
@@ -433,7 +433,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
                 // If the list entry cannot be locked, the attachment is left untouched and the
                 // call still reports success.
-                if (!Control.Cache.LocalCacheManager.GetUpdateNoteListData(_notebookId, out noteList))
+                if (!Control.Cache.LocalCacheManager.GetUpdateNoteListData(_notebookId, ref noteList))
                 {
                     // 成功しない時は、処理終了
                     return true;

@@ -15,15 +15,11 @@ using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Rest;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Resource;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Dialogs;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.OP;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using System.Threading;
 using System.Threading.Tasks;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Logging;
-using Pelvitia.MyCloudBoard.Device.Desktop.Common.Logging;
 using System.IO;
 using System.Windows.Threading;
 
@@ -561,9 +557,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 // it.
                 foreach (NotebookListData data in _StoreData.ToList())
                 {
-                    // After a sync, a stored note whose kind is no longer Unknown is dropped from
-                    // the list and the session, and it is counted as unsupported.
-                    if (DDCCode.NotebookKind.Unknown != data.DDC_nlist_mimeType)
+                    // After a sync, a stored note the servicer cannot take is dropped from the
+                    // list and the session, and it is counted as unsupported.
+                    if (!DDCCode.IsServicerSupportNote(_TargetServicer.ServicerId, data.DDC_nlist_mimeType))
                     {
                         _StoreData.Remove(data);
                         _UnSupportNoteSelectCount++;
@@ -854,7 +850,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             {
                 case DDCCode.CreatePhotobookKindType.CreateLibrary:
                     // フォトブック作成ノート選択
-                    MainWindow.GetInstance().NavigatePage(typeof(HomePage));
+                    MainWindow.GetInstance().NavigatePage(typeof(HomePage), null);
                     return;
                 case DDCCode.CreatePhotobookKindType.CreateLocal:
                     CreateFileSelectNote();
@@ -1022,7 +1018,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                                 LocalCacheManager.ReleaseNotebookListUpdate(createdNote.DDC_note_notebookId);
                             }
                             //追加
-                            if (DDCCode.NotebookKind.Unknown == reRegistListData.DDC_nlist_mimeType)
+                            if (DDCCode.IsServicerSupportNote(_TargetServicer.ServicerId, reRegistListData.DDC_nlist_mimeType))
                             {
                                 this._StoreData.Add(reRegistListData);
                                 // セッションに追加

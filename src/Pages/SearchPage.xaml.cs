@@ -2169,7 +2169,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                                         // The local cache is tried first, and the server only when
                                         // no local file is found. Failures on either path just
                                         // leave the file null.
-                                        file = CacheDirectoryAccesor.GetAttachmentFileAsync(noteFoloder, targetAttachmentData);
+                                        file = CacheDirectoryAccesor.GetAttachmentFileAsync(noteFoloder, targetAttachmentData, false);
                                     }
                                     catch { }
 

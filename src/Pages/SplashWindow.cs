@@ -7,11 +7,8 @@ using System.Windows.Input.StylusPlugIns;
 
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Networks;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Scanner;
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Common.Exceptions;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 {

@@ -157,12 +157,12 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             if (user == null || !user.IsViewGuide)
             {
                 //初期設定画面に遷移する
-                MainWindow.GetInstance().NavigatePage(typeof(GuidePage));
+                MainWindow.GetInstance().NavigatePage(typeof(GuidePage), null);
             }
             else
             {
                 //ホーム画面に遷移する
-                MainWindow.GetInstance().NavigatePage(typeof(HomePage));
+                MainWindow.GetInstance().NavigatePage(typeof(HomePage), null);
             }
 
         }

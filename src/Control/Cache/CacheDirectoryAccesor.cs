@@ -1,10 +1,7 @@
 using System;
-using Windows.Storage;
 using System.Runtime.InteropServices;
-using Windows.Storage.Streams;
 using System.Threading;
 using System.Collections.ObjectModel;
-using PortingUserLib;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache
@@ -489,7 +486,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache
         /// <param name="notebookId">ノートブックID</param>
         /// <param name="isNew">新規作成フラグ</param>
         /// <returns>ノートブックデータファイル</returns>
-        public static StorageFile GetNotebookDataFileAsync(StorageFolder drawerDir, string notebookId, bool isNew)
+        public static StorageFile GetNotebookDataFileAsync(StorageFolder drawerDir, string notebookId, bool isNew = false)
         {
             StorageFile result = null;
             // notebookId "N1" gives "notebook_N1.xml". It is stored in the drawer folder, not in
@@ -539,7 +536,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache
         /// <param name="listData">ノートブック一覧データ</param>
         /// <param name="isNew">新規作成フラグ</param>
         /// <returns>サムネイルファイル</returns>
-        public static StorageFile GetThumbnailFileAsync(StorageFolder noteDir, Data.NotebookListData listData, bool isNew)
+        public static StorageFile GetThumbnailFileAsync(StorageFolder noteDir, Data.NotebookListData listData, bool isNew = false)
         {
             StorageFile result = null;
             try
@@ -632,7 +629,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache
         /// <param name="notePageData">ページデータ</param>
         /// <param name="isNew">新規作成フラグ</param>
         /// <returns>描き込みページファイル</returns>
-        public static StorageFile GetWritingPageFileAsync(StorageFolder noteDir, Data.NotePageData notePageData, bool isNew)
+        public static StorageFile GetWritingPageFileAsync(StorageFolder noteDir, Data.NotePageData notePageData, bool isNew = false)
         {
             StorageFile result = null;
             try

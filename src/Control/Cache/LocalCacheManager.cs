@@ -920,11 +920,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache
                 NotebookList list;
                 using (Common.Releaser asyncLock = _NotebookListFileLock.LockAsync())
                 {
-                    StorageFile file = CacheDirectoryAccesor.GetNotebooksFileAsync(cacheDir, DrawerId, false);
+                    StorageFile file = CacheDirectoryAccesor.GetNotebooksFileAsync(cacheDir, BinderId, false);
                     if (file == null)
                     {
-                        // A missing file leaves the in-memory notebook cache as it was. Both the
-                        // folder and the file name come from the current DrawerId.
+                        // A missing file leaves the in-memory notebook cache as it was. The folder
+                        // comes from the current DrawerId and the file name from BinderId.
                         return;
                     }
                     list = NotebookList.DeserializeAsync(file);
@@ -1561,7 +1561,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache
                 AccountResultEntity resultEntity;
                 try
                 {
-                    resultEntity = Web.CertificationControl.GetAccountInfoAsync();
+                    resultEntity = CertificationControl.GetAccountInfoAsync();
                 }
                 catch (DDCServerException exception)
                 {

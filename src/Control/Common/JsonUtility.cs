@@ -1,6 +1,5 @@
 using System;
 
-using Windows.Data.Json;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
 {

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Windows.Data.Json;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 {
@@ -209,7 +208,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 		/// <summary>
 		/// オブジェクトをファイルに書き込む
 		/// </summary>
-		public static void SerializeAsync ( Windows.Storage.StorageFile outFile, AccountInfo data )
+		public static void SerializeAsync ( StorageFile outFile, AccountInfo data )
 		{
 			// The concrete type is passed so the base serializer writes this class's contract.
 			AbstractData.SerializeAsync ( outFile, typeof ( AccountInfo ), data );
@@ -219,7 +218,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 		/// <summary>
 		/// ファイルからオブジェクトを読み出す
 		/// </summary>
-		public static AccountInfo DeserializeAsync ( Windows.Storage.StorageFile inFile )
+		public static AccountInfo DeserializeAsync ( StorageFile inFile )
 		{
 			return AbstractData.DeserializeAsync ( inFile, typeof ( AccountInfo ) ) as AccountInfo;
 		}

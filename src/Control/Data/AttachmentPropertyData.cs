@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Windows.Data.Json;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 {
@@ -472,7 +471,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 		/// <summary>
 		/// オブジェクトをファイルに書き込む
 		/// </summary>
-		public static void SerializeAsync ( Windows.Storage.StorageFile outFile, AttachmentPropertyData data )
+		public static void SerializeAsync ( StorageFile outFile, AttachmentPropertyData data )
 		{
 			AbstractData.SerializeAsync ( outFile, typeof ( AttachmentPropertyData ), data );
 		}
@@ -481,7 +480,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 		/// <summary>
 		/// ファイルからオブジェクトを読み出す
 		/// </summary>
-		public static AttachmentPropertyData DeserializeAsync ( Windows.Storage.StorageFile inFile )
+		public static AttachmentPropertyData DeserializeAsync ( StorageFile inFile )
 		{
 			return AbstractData.DeserializeAsync ( inFile, typeof ( AttachmentPropertyData ) ) as AttachmentPropertyData;
 		}

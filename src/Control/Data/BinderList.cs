@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Windows.Data.Json;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 {
@@ -186,7 +185,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 		/// <summary>
 		///  オブジェクトをファイルに書き込む
 		/// </summary>
-		public static void SerializeAsync ( Windows.Storage.StorageFile outFile, BinderList data )
+		public static void SerializeAsync ( StorageFile outFile, BinderList data )
 		{
 			AbstractData.SerializeAsync ( outFile, typeof ( BinderList ), data );
 		}
@@ -195,7 +194,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 		/// <summary>
 		///  ファイルからオブジェクトを読み出す
 		/// </summary>
-		public static BinderList DeserializeAsync ( Windows.Storage.StorageFile inFile )
+		public static BinderList DeserializeAsync ( StorageFile inFile )
 		{
 			return AbstractData.DeserializeAsync ( inFile, typeof ( BinderList ) ) as BinderList;
 		}

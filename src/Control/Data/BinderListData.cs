@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Windows.Data.Json;
 
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
@@ -170,7 +169,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 		/// <summary>
 		/// オブジェクトをファイルに書き込む
 		/// </summary>
-		public static void SerializeAsync ( Windows.Storage.StorageFile outFile, BinderListData data )
+		public static void SerializeAsync ( StorageFile outFile, BinderListData data )
 		{
 			AbstractData.SerializeAsync ( outFile, typeof ( BinderListData ), data );
 		}
@@ -179,7 +178,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 		/// <summary>
 		/// ファイルからオブジェクトを読み出す
 		/// </summary>
-		public static BinderListData DeserializeAsync ( Windows.Storage.StorageFile inFile )
+		public static BinderListData DeserializeAsync ( StorageFile inFile )
 		{
 			return AbstractData.DeserializeAsync ( inFile, typeof ( BinderListData ) ) as BinderListData;
 		}

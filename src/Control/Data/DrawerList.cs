@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Windows.Data.Json;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 {
@@ -185,7 +184,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 		/// <summary>
 		/// オブジェクトをファイルに書き込む
 		/// </summary>
-		public static void SerializeAsync ( Windows.Storage.StorageFile outFile, DrawerList data )
+		public static void SerializeAsync ( StorageFile outFile, DrawerList data )
 		{
 			// The concrete type is passed so the dictionary of drawers is written under this
 			// class's contract.
@@ -196,7 +195,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 		/// <summary>
 		/// ファイルからオブジェクトを読み出す
 		/// </summary>
-		public static DrawerList DeserializeAsync ( Windows.Storage.StorageFile inFile )
+		public static DrawerList DeserializeAsync ( StorageFile inFile )
 		{
 			return AbstractData.DeserializeAsync ( inFile, typeof ( DrawerList ) ) as DrawerList;
 		}

@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 
 #if SIL
 #elif (NETFX_CORE)

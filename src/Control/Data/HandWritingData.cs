@@ -8,7 +8,6 @@ using Windows.Storage;
 #endif
 
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
 using System.Runtime.Serialization;
 using System.Windows.Media.Imaging;

@@ -1986,7 +1986,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Rest
                             // sent are counted from the opened FileStream's length. The file must
                             // keep the same length between this calculation and the send, or
                             // ContentLength will not match the body.
-                            result += file.Length;
+                            result += (long)file.Length;
                             result += enddaLength;
                         }
                         break;

@@ -211,7 +211,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting
                     try
                     {
                         // 初回取得時に復号化する
-                        _UserName = Encryption.DecryptionAesEcb(lD, "");
+                        _UserName = Encryption.DecryptionAesEcb(lD, ENCRYPT_PASS);
                         userName = _UserName;
                     }
                     catch { }

@@ -6,7 +6,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages.Controls
     using System.Windows.Controls;
     using System.Windows.Input;
     using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-    using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.Util;
 
     /// <summary>
     /// 絵コンイメージ拡縮系クラスです。

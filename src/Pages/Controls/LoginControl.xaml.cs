@@ -8,7 +8,7 @@ using System.Windows.Input;
 
 using Pelvitia.MyCloudBoard.Device.Desktop.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 
 using CertificationControl = Pelvitia.MyCloudBoard.Device.Desktop.Control.CertificationControl;
 

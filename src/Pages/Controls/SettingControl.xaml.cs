@@ -7,7 +7,7 @@ using System.Windows.Controls;
 
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting;
 
 #endregion Namespaces

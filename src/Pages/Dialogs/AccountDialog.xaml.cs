@@ -7,7 +7,7 @@ using System.Windows.Input;
 
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 
 #endregion Namespaces
 

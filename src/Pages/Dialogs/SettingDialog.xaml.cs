@@ -10,7 +10,7 @@ using Pelvitia.MyCloudBoard.Device.Desktop.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
-using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
+using static Pelvitia.MyCloudBoard.Device.Desktop.Control.Common.DDCCode;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Pages.Controls;
@@ -453,7 +453,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages.Dialogs
                             // HomePage when a different user has logged in.
                             SynchronizationControl.SuspendAutoSync();
                             this.Close();
-                            MainWindow.GetInstance().NavigateFirstPage(typeof(HomePage));
+                            MainWindow.GetInstance().NavigateFirstPage(typeof(HomePage), null);
                             break;
 
                         default:
@@ -523,7 +523,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages.Dialogs
             // On No (also the default), nothing is saved here.
             if (MessageBoxResult.Yes == saveConfirm)
             {
-                SettingPanel.SaveSetting();
+                SettingPanel.SaveSetting(false);
             }
         }
     }
