@@ -286,7 +286,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
 
             if (0 < onlineRequestCondition.TagIdList.Count)
             {
-                RestJsonResultEntity restResult = RestControle.DDC_REST_searchTag(condition);
+                RestJsonResultEntity restResult = RestControle.DDC_REST_searchTag(onlineRequestCondition);
 
                 switch (restResult.Result)
                 {
