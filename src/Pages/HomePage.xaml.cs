@@ -457,7 +457,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
                     if (SynchronizationControl.IsRuntime)
                     {
-                        StartSynchoronized();
+                        this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { StartSynchoronized(); })).Wait();
                     }
 
                     this.StopProgress(false);

@@ -262,23 +262,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
         }
 
         /// <summary>
-        /// 検索結果(DataControlResultTypeの別名)
-        /// </summary>
-        public static class SearchResult
-        {
-            public const DataControlResultType NORMAL = DataControlResultType.Normal;
-            public const DataControlResultType SearchResultOk = DataControlResultType.Normal;
-        }
-
-        /// <summary>
-        /// 処理結果(DataControlResultTypeの別名)
-        /// </summary>
-        public static class ReturnType
-        {
-            public const DataControlResultType OK = DataControlResultType.Normal;
-        }
-
-        /// <summary>
         /// ノートブック状態(NotebookSyncStatusの別名)
         /// </summary>
         public static class NotebookStatus
