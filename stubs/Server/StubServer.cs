@@ -321,10 +321,23 @@ namespace Stubs.Server
                 {
                     throw new ApiError(403, RcAuth, "unknown user", "userId");
                 }
-                // This replacement keeps no photobook, so there is never save data to resume.
-                return new Json().Add("existSaveData", "OFF").Add("expirationDate", "").Add("saveDataKind", "");
+                User owner = this.users.Values.First(u => u.Id == userId);
+                if (owner.PhotobookSaveDate == null)
+                {
+                    return new Json().Add("existSaveData", "OFF").Add("expirationDate", "").Add("saveDataKind", "");
+                }
+                // The editor keeps what was posted to it as an automatic save for 30 days.
+                string expiration = DateTime.ParseExact(owner.PhotobookSaveDate, DateFormat, CultureInfo.InvariantCulture).AddDays(30).ToString(DateFormat, CultureInfo.InvariantCulture);
+                return new Json().Add("existSaveData", "ON").Add("expirationDate", expiration).Add("saveDataKind", "auto");
             }
             long count = rq.Long("notebookCount", 0);
+            // The posted notebooks' drawer tells whose photobook the editor now holds.
+            long drawerId = rq.Long("drawerId[0]", 0);
+            User editor = this.users.Values.FirstOrDefault(u => u.Drawers.Any(d => d.Id == drawerId));
+            if (editor != null)
+            {
+                editor.PhotobookSaveDate = Now();
+            }
             StringBuilder page = new StringBuilder("<html><body><p>Photobook: ");
             page.Append(count).Append(" notebook(s), restart ").Append(WebUtility.HtmlEncode(rq.Get("restartFlag") ?? "")).Append("</p><ul>");
             for (int i = 0; i < count; i++)
@@ -894,7 +907,7 @@ namespace Stubs.Server
         private class User
         {
             public long Id;
-            public string Mail, PwdHash, Name, CourseId = BasicCourseId, LastLoginDate = "";
+            public string Mail, PwdHash, Name, CourseId = BasicCourseId, LastLoginDate = "", PhotobookSaveDate;
             public readonly List<Drawer> Drawers = new List<Drawer>();
             public readonly List<Tag> Tags = new List<Tag>();
         }

@@ -264,13 +264,21 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Tests
             string uri = servicer.ServicerParam.Substring(0, servicer.ServicerParam.LastIndexOf('/') + 1) + "saveconfirm";
             using (WebClient client = new WebClient())
             {
-                string boundary = Guid.NewGuid().ToString();
-                client.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
-                byte[] answer = client.UploadData(uri, Encoding.UTF8.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"userId\"\r\n\r\n"
-                    + userId + "\r\n--" + boundary + "--\r\n\r\n"));
-                PhotobookConfirmSaveData data = PhotobookConfirmSaveData.ValueOf(JsonValue.Parse(Encoding.UTF8.GetString(answer)).GetObject());
-                Assert.False(data.ExistSaveData);
-                Assert.NotNull(data.ExpirationDate);
+                Func<PhotobookConfirmSaveData> confirm = () =>
+                {
+                    string boundary = Guid.NewGuid().ToString();
+                    client.Headers[HttpRequestHeader.ContentType] = "multipart/form-data; boundary=" + boundary;
+                    byte[] answer = client.UploadData(uri, Encoding.UTF8.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"userId\"\r\n\r\n"
+                        + userId + "\r\n--" + boundary + "--\r\n\r\n"));
+                    return PhotobookConfirmSaveData.ValueOf(JsonValue.Parse(Encoding.UTF8.GetString(answer)).GetObject());
+                };
+                Assert.False(confirm().ExistSaveData);
+
+                // The browser posts the chosen notes to servicerParam; the editor then holds a save.
+                client.UploadValues(servicer.ServicerParam, new System.Collections.Specialized.NameValueCollection { { "drawerId[0]", this.fx.DrawerId }, { "notebookCount", "0" }, { "restartFlag", "OFF" } });
+                PhotobookConfirmSaveData saved = confirm();
+                Assert.True(saved.ExistSaveData);
+                Assert.NotNull(saved.ExpirationDate);
             }
         }
 
