@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
+using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 
 namespace Pelvitia.MyCloudBoard.Device.Desktop
 {
@@ -12,7 +13,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (value is bool && (bool)value) ? Visibility.Visible : Visibility.Collapsed;
+            // ホーム画面のコメント表示設定がオンで、ノートにサマリがある場合のみ表示
+            return (SessionEntity.IsHomePageViewMemoSummary && value is bool && (bool)value) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -323,6 +323,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
                 this.ListPreviousPageButton.Click += this.Note_MouseClick;
                 this.PreviousPageButtonPhotobook.Click += this.Note_MouseClick;
                 this.SummarizePreviousPageButton.Click += this.Note_MouseClick;
+                String text = ResourceManager.GetMessage("MainPagePreviousPageButton_Content");
+                this.PreviousPageButton.Content = text;
+                this.ListPreviousPageButton.Content = text;
+                this.PreviousPageButtonPhotobook.Content = text;
+                this.SummarizePreviousPageButton.Content = text;
             }
             else if (listData.IsNextPageButton)
             {
@@ -330,6 +335,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
                 this.ListNextPageButton.Click += this.Note_MouseClick;
                 this.NextPageButtonPhotobook.Click += this.Note_MouseClick;
                 this.SummarizeNextPageButton.Click += this.Note_MouseClick;
+                String text = ResourceManager.GetMessage("MainPageNextPageButton_Content");
+                this.NextPageButton.Content = text;
+                this.ListNextPageButton.Content = text;
+                this.NextPageButtonPhotobook.Content = text;
+                this.SummarizeNextPageButton.Content = text;
             }
 
             this.Initialize();

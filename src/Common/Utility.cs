@@ -161,7 +161,16 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Common
             result.Add(path);
             for (int i = 0; i < result.Count; i++)
             {
-                result.AddRange(Directory.GetDirectories(result[i]));
+                try
+                {
+                    result.AddRange(Directory.GetDirectories(result[i]));
+                }
+                catch (UnauthorizedAccessException) when (0 < i)
+                {
+                    // 読めないサブフォルダ（ジャンクション等）は対象外
+                    result.RemoveAt(i--);
+                    continue;
+                }
                 if (limit <= result.Count)
                 {
                     return null;

@@ -393,13 +393,20 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
                     try
                     {
+                        DataControlResultType result;
                         if (isOfflineMode)
                         {
-                            NotebookControl.DeleteNoteBookAsync(listData.DDC_nlist_notebookId, true);
+                            result = NotebookControl.DeleteNoteBookAsync(listData.DDC_nlist_notebookId, true);
                         }
                         else
                         {
-                            NotebookControl.DeleteNoteBookAsync(listData.DDC_nlist_notebookId, false);
+                            result = NotebookControl.DeleteNoteBookAsync(listData.DDC_nlist_notebookId, false);
+                        }
+                        // 同期中のノートは削除されずに残る
+                        if (result == DataControlResultType.UpdateThreadConflict)
+                        {
+                            syncNoteNum++;
+                            continue;
                         }
                         deleteNum++;
                     }
@@ -456,7 +463,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     }
                 }
 
-                // syncNoteNum holds notes the server refused and deleteNum holds notes removed.
+                // syncNoteNum holds notes the server refused or the sync holds, and deleteNum holds
+                // notes removed.
                 // With five selected and two refused, WDVI0008 gets 2 and 3. With all five
                 // refused, WDVE0032 gets 5.
                 if (syncNoteNum > 0)

@@ -1680,7 +1680,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             UserSettingEntity user = UserSettingManager.GetCurrentUser();
             // This check runs before posting. Without a logged-in user and a session key, no
             // notice is shown and the home page is not updated.
-            if ((null == user) || (0 == user.CFJLoginId.Length)
+            if ((null == user) || (0 == SessionEntity.LoginUserId.Length)
              || (null == SessionEntity.AuthKey) || (0 == SessionEntity.AuthKey.Length))
             {
                 return;

@@ -131,8 +131,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
         #region XAML_Event
         /// <summary>
-        /// Starts the timer only when a user setting exists, auto-save is on and the page came from
-        /// the file list; otherwise _AutoSaveTimer is left as it is.
+        /// Starts the timer only when a user setting exists, auto-save is on and the note is open
+        /// for editing; otherwise _AutoSaveTimer is left as it is.
         /// </summary>
         private void StartAutoSave()
         {
@@ -141,7 +141,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
             if (cUserSettingInfo != null
                 && (cUserSettingInfo.IsAutoSave == true)
-                && (_Mode == MainPageModeType.MainPage))            //ファイル一覧から遷移してきた場合自動保存
+                && (_Mode == MainPageModeType.EditMode))            //編集モードの場合自動保存
             {
                 // DispatcherTimer raises Tick on the UI thread, so Tick_AutoSave may touch
                 // controls directly.
