@@ -302,7 +302,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
 
                         // A notebook uses tags when at least one live tag is neither a system tag
                         // nor the favourite tag.
-                        if (false == isHasEditTag && false == tLstData.DDC_tlist_IsSystemTag && false == tLstData.DDC_tlist_isFavoriteTag)
+                        if (false == isHasEditTag && false == tLstData.DDC_tlist_IsSystemTag && false == tLstData.DDC_tlist_isFavoriteTag && DDCCode.GetFavoriteTagText() != tLstData.DDC_tlist_tagText)
                         {
                             isHasEditTag = true;
                         }
