@@ -935,10 +935,14 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control {
                 }
 
                 // サムネイル作成.前に探した手書きページのキャッシュが存在するかチェックし、無ければ取得する
-                if (coverPage != null && CacheDirectoryAccesor.GetWritingPageFileAsync(noteCacheDir, coverPage) != null) {
-                    WritingPage writingPage = LocalCacheManager.LoadWritingPageAsync(detailData, coverPage);
-                    UpdateMemoSummary(cacheData, writingPage);
-                    UpdateNoteKindAsync(cacheData, writingPage, coverAttachment);
+                if (coverPage == null || CacheDirectoryAccesor.GetWritingPageFileAsync(noteCacheDir, coverPage) != null) {
+                    if (coverPage != null) {
+                        WritingPage writingPage = LocalCacheManager.LoadWritingPageAsync(detailData, coverPage);
+                        UpdateMemoSummary(cacheData, writingPage);
+                        UpdateNoteKindAsync(cacheData, writingPage, coverAttachment);
+                    }
+                    cacheData.DDC_nlist_isCompleteDownloadDetail = true;
+                    cacheData.NotifyViewDataChange();
                     return DataControlResultType.Normal;
                 }
                 RestFileResultEntity writingResult = RestControle.DDC_REST_getWritingPage(drawerId, binderId, notebookId, coverPage.DDC_page_writingContentsId, noteCacheDir, coverPage.DDC_page_writingFileName);
