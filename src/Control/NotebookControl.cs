@@ -1685,6 +1685,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                     || notebookListData.DDC_nlist_status == DDCCode.NotebookSyncStatus.Default
                     || notebookListData.DDC_nlist_status == DDCCode.NotebookSyncStatus.WaitUpdate
                     || notebookListData.DDC_nlist_status == DDCCode.NotebookSyncStatus.WaitDownload
+                    || notebookListData.DDC_nlist_status == DDCCode.NotebookSyncStatus.WaitRegist
                     || notebookListData.DDC_nlist_status == DDCCode.NotebookSyncStatus.Synchronized))
                 {
                     return new NotebookResultEntity(DDCCode.DataControlResultType.NowEdit, null);
