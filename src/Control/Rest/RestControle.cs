@@ -2153,8 +2153,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Rest
                 }
             }
 
+            uint responseStatusCode = (uint)httpResponse.StatusCode;
+            httpResponse.Close();
+
             // レスポンスコードでエラーを解析。正常時は必ず Normal で返ります。
-            RestResultType statusResult = ParseResult(int.MaxValue, (uint)httpResponse.StatusCode);
+            RestResultType statusResult = ParseResult(int.MaxValue, responseStatusCode);
 
             // The file is null unless the status was 200.
             return new RestFileResultEntity(statusResult, restData);
