@@ -866,6 +866,13 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                     return false;
                 }
 
+                // 指定したタグが存在しない場合は更新中状態を解除して次へ
+                if (null == TagListData_)
+                {
+                    LocalCacheManager.ReleaseTagListUpdate(tag_id);
+                    continue;
+                }
+
                 // ノートが関連付けられているかを探す
                 TagUseNoteData TagUseNoteData_ 
                                 = TagListData_.DDC_tlist_get_TagUseNoteData(noteData.DDC_note_drawerId, 
@@ -1209,6 +1216,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                     {
                         return false;
                     }
+
+                    // 取得できなかったタグは解除せずに次へ
+                    continue;
                 }
 
                 // ローカルキャッシュのタグ情報管理でタグ情報を自動開放する
