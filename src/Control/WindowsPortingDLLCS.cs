@@ -298,9 +298,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
         public ulong Size
         {
             get { return (ulong)this.InternalStream.Length; }
-            // Whatever value is assigned, the stream is replaced by Stream.Null. After that, Size
-            // reads 0 and reads return nothing.
-            set { this.InternalStream = System.IO.Stream.Null; }
+            // The assigned value becomes the new stream length, truncating or extending it.
+            set { this.InternalStream.SetLength((long)value); }
         }
         public void Dispose() { this.InternalStream.Dispose(); }
         #endregion
@@ -723,6 +722,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
             if(current is JsonObject)
             {
                 JsonObject json = current as JsonObject;
+                sb.Append("{");
                 foreach(string name in json.Keys)
                 {
                     var obj = json[name];
@@ -730,18 +730,35 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                     sb.AppendFormat("{0}\"{1}\":{2}", delimiter, name, Stringify(obj));
                     delimiter = ",";
                 }
+                sb.Append("}");
             }else if(current is JsonArray)
             {
                 JsonArray json = current as JsonArray;
+                sb.Append("[");
                 foreach(var obj in json)
                 {
-                    sb.AppendFormat("{0}\"\":{1}", delimiter, Stringify(obj));
+                    sb.AppendFormat("{0}{1}", delimiter, Stringify(obj));
                     delimiter = ",";
                 }
+                sb.Append("]");
+            }else if(current is string){
+                return QuoteString((string)current);
             }else{
                 return current.ToString();
             }
             return sb.ToString();
+        }
+
+        private static string QuoteString(string s)
+        {
+            StringBuilder sb = new StringBuilder("\"");
+            foreach (char c in s)
+            {
+                if (c == '"' || c == '\\') { sb.Append('\\').Append(c); }
+                else if (c < ' ') { sb.AppendFormat("\\u{0:x4}", (int)c); }
+                else { sb.Append(c); }
+            }
+            return sb.Append('"').ToString();
         }
     }
 
@@ -1046,6 +1063,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                 }
                 catch (System.IO.IOException ex)
                 {
+                    if (!System.IO.File.Exists(strNewPath)) { throw; }
                     exOld = ex;
                     // 別名で試行
                     string fullname = System.IO.Path.GetFileNameWithoutExtension(desiredNewName);
@@ -1069,6 +1087,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                         }
                         catch (System.IO.IOException retryEx)
                         {
+                            if (!System.IO.File.Exists(strNewPath)) { throw; }
                             exOld = retryEx;
                             continue;
                         }
@@ -1260,7 +1279,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                 case CreationCollisionOption.FailIfExists:
                     {
                         // using is required to close FileStream
-                        using (System.IO.File.Create(path)) { }
+                        using (System.IO.File.Open(path, System.IO.FileMode.CreateNew)) { }
 
                         ret = new StorageFile(path);
                         break;
@@ -1279,6 +1298,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                         }
                         catch (System.IO.IOException ex)
                         {
+                            if (!System.IO.File.Exists(path)) { throw; }
                             exOld = ex;
                             // 別名で試行
                             string fullname = System.IO.Path.GetFileNameWithoutExtension(desiredName);
@@ -1302,6 +1322,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                                 }
                                 catch (System.IO.IOException oex)
                                 {
+                                    if (!System.IO.File.Exists(path)) { throw; }
                                     exOld = oex;
                                     continue;
                                 }

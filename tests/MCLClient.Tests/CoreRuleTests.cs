@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
@@ -35,6 +36,26 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Tests
             Assert.False(DDCCode.IsSupportFile(basic, "report.pdf"));
             Assert.Equal(0UL, DDCCode.GetSupportFileSize(basic, DDCCode.FileName2MimeType("report.pdf")));
             Assert.True(DDCCode.IsSupportFile(DDCCode.CourseId2MemberClass("2"), "report.pdf"));
+        }
+
+        [Fact]
+        public void ExportingIntoAFolderThatIsGoneFailsAtOnce()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            try
+            {
+                // The download exports a cached attachment under a unique name; a missing target
+                // folder is an error, not a name clash to number around.
+                StorageFolder gone = new StorageFolder(System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N")));
+                Task copy = Task.Run(() => new StorageFile(file).CopyAsync(gone, "photo.jpg", NameCollisionOption.GenerateUniqueName));
+
+                Assert.Equal(0, Task.WaitAny(new[] { copy }, System.TimeSpan.FromSeconds(30)));
+                Assert.IsAssignableFrom<System.IO.IOException>(copy.Exception.InnerException);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
         }
 
         [Fact]
