@@ -342,6 +342,15 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages.Controls
                         // 通知欄にメッセージを表示する
                         this.NotifyError(resultMessage);
 
+                        // Restore the previous value so that the next Save sees the change again.
+                        userSetting.IsAutoSync = isAutoSyncOld;
+                        try
+                        {
+                            UserSettingManager.SaveAsync(userSetting);
+                        }
+                        catch
+                        { }
+
                         // 保存ボタンを活性化する
                         this.SaveSettingButton.IsEnabled = true;
 
