@@ -245,7 +245,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 // any notebook is copied.
                 if (errorMsg != null)
                 {
-                    MessageBox.Show(MainWindow.GetInstance(), errorMsg, ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Error);
+                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                    {
+                        MessageBox.Show(MainWindow.GetInstance(), errorMsg, ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Error);
+                    })).Wait();
                     StopProgress(false);
                     _IsProcessing = false;
                     return;
@@ -267,9 +270,14 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                         else
                         {
                             ////セッションの認証キーがあるとき、再度ログイン
-                            LoginDialog loginDialog = new LoginDialog(false);
-                            loginDialog.ShowDialog();
-                            switch (loginDialog.LoginResult)
+                            LoginControl.LoginResultType loginResult = LoginControl.LoginResultType.None;
+                            Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                            {
+                                LoginDialog loginDialog = new LoginDialog(false);
+                                loginDialog.ShowDialog();
+                                loginResult = loginDialog.LoginResult;
+                            })).Wait();
+                            switch (loginResult)
                             {
                                 case LoginControl.LoginResultType.None:
                                     ////ログアウト
@@ -291,7 +299,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     // Any other check result ends the copy before any notebook is copied.
                     default:
                         ////その他はエラーメッセージ
-                        MessageBox.Show(MainWindow.GetInstance(), ResourceManager.GetMessage("WDVE0057"), ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Error);
+                        Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                        {
+                            MessageBox.Show(MainWindow.GetInstance(), ResourceManager.GetMessage("WDVE0057"), ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Error);
+                        })).Wait();
                         StopProgress(false);
                         _IsProcessing = false;
                         return;
