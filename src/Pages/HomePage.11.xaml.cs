@@ -470,6 +470,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             
             foreach (NotebookListData item in selectNoteList)
             {
+                if (item == null)
+                {
+                    continue;
+                }
+
                 // The progress indicator starts once, at the first item reached after the
                 // favourite animation has stopped. While the animation still runs, no indicator is
                 // shown.
@@ -530,7 +535,16 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     }
 
                     // ノート情報を取得
-                    NoteData noteData = LocalCacheManager.LoadNotebookDataAsync(item.DDC_nlist_notebookId);
+                    NoteData noteData = null;
+
+                    try
+                    {
+                        noteData = LocalCacheManager.LoadNotebookDataAsync(item.DDC_nlist_notebookId);
+                    }
+                    catch
+                    {
+                        continue;
+                    }
 
                     // ノート情報が存在しない場合
                     if (noteData == null)
