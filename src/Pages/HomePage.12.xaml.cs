@@ -58,6 +58,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             App.InitThread();
             //タグの並べ替えを行ったかどうか
             bool pIsSorted = false;
+            //サイレント同期一時停止中かどうか
+            bool pSyncSuspended = false;
             try
             {
                 // This is set inside the try so the finally clears it on every exit path,
@@ -107,6 +109,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
                 //サイレント同期一時停止
                 SynchronizationControl.SuspendAllSyncAndWait(false);
+                pSyncSuspended = true;
 
                 int errorCount = 0;
                 bool pReloadContents = false;
@@ -317,6 +320,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 }
                 //サイレント同期再開
                 SynchronizationControl.ResumeSync();
+                pSyncSuspended = false;
                 //強制保存保存最中動機がとれているか判断する。
                 if (Pelvitia.MyCloudBoard.Device.Desktop.Common.Utility.IsOnline() && SessionEntity.AuthKey != null && 0 < SessionEntity.AuthKey.Length)
                 {
@@ -339,6 +343,12 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             }
             finally
             {
+                if (pSyncSuspended)
+                {
+                    //サイレント同期再開
+                    SynchronizationControl.ResumeSync();
+                }
+
                 if(!pIsSorted)
                 {
                     //プログレスバー終了
