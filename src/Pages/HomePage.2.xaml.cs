@@ -200,6 +200,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     if (!isDisplayChanged)
                     {
                         UpdateAppbarButton();
+                        StopProgress(false);
                     }
                 }
             }
