@@ -82,6 +82,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 StartProgress(ResourceManager.GetMessage("WDVI0043"), true);
                 StringBuilder notifyWarningMsg = new StringBuilder();
                 bool isSorted = false;
+                bool isSyncSuspended = false;
 
                 try
                 {
@@ -501,6 +502,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
                     // 同期を一時停止
                     SynchronizationControl.SuspendAllSyncAndWait(false);
+                    isSyncSuspended = true;
 
                     // 新規タグとフォルダタグのキャッシュ更新
                     if (0 < checksumChangeCount)
@@ -554,9 +556,15 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                                 // step below follows the same pairing.
                                 if (LocalCacheManager.GetUpdateNoteListData(updateNoteListData.DDC_note_notebookId, ref notebookListdata))
                                 {
-                                    ImageControl.Resize(updateNoteListData, notebookListdata);
-                                    // ノートのキャッシュを更新
-                                    LocalCacheManager.ReleaseNotebookListUpdate(updateNoteListData.DDC_note_notebookId);
+                                    try
+                                    {
+                                        ImageControl.Resize(updateNoteListData, notebookListdata);
+                                    }
+                                    finally
+                                    {
+                                        // ノートのキャッシュを更新
+                                        LocalCacheManager.ReleaseNotebookListUpdate(updateNoteListData.DDC_note_notebookId);
+                                    }
                                 }
                             }
                             catch (OutOfMemoryException)
@@ -746,6 +754,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                                 })).Wait();
 
                     // サーバ最新情報取得
+                    isSyncSuspended = false;
                     SynchronizationControl.ResumeSync();
                     // Sync is resumed on this path whether or not the upload starts. The upload
                     // needs isUpload, a connection and a non-empty auth key.
@@ -765,6 +774,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     if (!isSorted)
                     {
                         StopProgress(false);
+                    }
+
+                    if (isSyncSuspended)
+                    {
+                        SynchronizationControl.ResumeSync();
                     }
 
                     //フラグを下ろし
