@@ -221,11 +221,20 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages {
                     {
                         needUpdate = true;
                     }
+                    else if (dataCount + 1 > existList.Count || !(existList[dataCount] is ButtonListData))
+                    {
+                        needUpdate = true;
+                    }
                     else
                     {
                         ++dataCount;
                     }
                 }
+            }
+
+            if (needUpdate == false && existList != null && dataCount != existList.Count)
+            {
+                needUpdate = true;
             }
 
             if(needUpdate)
