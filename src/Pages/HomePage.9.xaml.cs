@@ -434,9 +434,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                             catch { }
                         }
 
-                        // 同期再開
-                        SynchronizationControl.ResumeSync();
                     }
+
+                    // 同期再開
+                    SynchronizationControl.ResumeSync();
                 }
 
                 // タグ情報の名称だけ差し替え
@@ -461,6 +462,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             finally
             {
                 StopProgress(false);
+                _IsProcessing = false;
             }
         }
 
