@@ -333,6 +333,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             else
             {
                 content = narrativePageParam.PageInstanse;
+                narrativePageParam.PageInstanse = null;
                 isEventReset = true;
             }
 
