@@ -49,6 +49,13 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         //  Favoriteアプリケーションバーボタンクリックイベント
         private void Click_FavoriteAppBarButton(object sender, RoutedEventArgs args)
         {
+            // 回転中は何もしない
+            if (_IsProcessing)
+            {
+                return;
+            }
+
+            _IsProcessing = true;
             // Runs on a worker task. Each UI step is posted to the dispatcher and waited on, so
             // the steps below happen in order and the worker never touches controls directly.
             Task.Factory.StartNew(() =>
