@@ -301,10 +301,12 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             catch ( DDCServerException ex )
             {
                 messageContents = ResourceManager.GetMessage( "WDVE0067", ex.ReturnMessage, ex.ErrorDetailCode );
+                forceDispNote = true;
             }
             catch ( DDCControlException )
             {
                 messageContents = ResourceManager.GetMessage( "WDVE0068" );
+                forceDispNote = true;
             }
 
             if ( messageContents != null )
