@@ -107,6 +107,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     // branch and deletes the new notebook.
                     if (result == MessageBoxResult.Cancel)
                     {
+                        _IsProcessing = false;
                         return InternalResultCode.Cancel;
                     }
                     else if (result == MessageBoxResult.Yes)
