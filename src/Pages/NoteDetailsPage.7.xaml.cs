@@ -135,8 +135,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 message.Append(ResourceManager.GetMessage("NBPropertyViewPagePixelsLabel_Text"));
                 message.Append('\t');
                 // The file is read only to get its width and height in pixels.
-                System.Drawing.Image image = System.Drawing.Image.FromFile(_attachStorageFile.Path);
-                message.Append(image.Width + "x" + image.Height);
+                using (System.Drawing.Image image = System.Drawing.Image.FromFile(_attachStorageFile.Path))
+                {
+                    message.Append(image.Width + "x" + image.Height);
+                }
                 message.AppendLine();
             }
             message.Append(ResourceManager.GetMessage("NBPropertyViewPageFormatLabel_Text"));
