@@ -162,6 +162,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             // thread. bw_DoWork calls Initialize from a BackgroundWorker thread for that reason.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
+                // 置き換え済みの古い一覧の完了通知は無視する
+                if (sender != noteListPanel)
+                {
+                    return;
+                }
                 // 一覧に表示したノートが選択された時に選択/非選択を一括処理するイベント・ハンドラを追加
                 noteListPanel.SelectedChanged += NoteListPanel_NoteSelectedChanged;
                 // 表示モード設定
@@ -260,7 +265,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         {
             // This is called on the worker thread, which lets the InitializeCompleted handler
             // block on the dispatcher without deadlocking.
-            noteListPanel.Initialize();
+            ((NoteListPanel)e.Argument).Initialize();
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 UpdateAppbarButton();
@@ -544,13 +549,13 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         /// </summary>
         public void FinishSynchronized()
         {
+            if (_IsProcessing)
+            {
+                // 連携アプリに選択ノートを渡す作業中は再表示を実施しない
+                return;
+            }
             try
             {
-                if (_IsProcessing)
-                {
-                    // 連携アプリに選択ノートを渡す作業中は再表示を実施しない
-                    return;
-                }
 
                 Boolean isUnsupportRemove = false;
                 // The loop runs over a ToList snapshot so that _StoreData.Remove can run inside
@@ -730,7 +735,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bw_RunWorkerCompleted);
             // Initialize runs off the UI thread. Each call starts its own worker for its own new
             // panel.
-            bw.RunWorkerAsync();
+            bw.RunWorkerAsync(noteListPanel);
         }
         /// <summary>
         /// 正常時用のメッセージを設定する
@@ -1480,11 +1485,15 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             switch (checkResult)
             {
                 case DDCCode.DataControlResultType.AuthError:
-                    Pages.Dialogs.LoginDialog loginDialog = new Pages.Dialogs.LoginDialog(false);
-                    loginDialog.ShowDialog();
+                    loginCheckResult = Pelvitia.MyCloudBoard.Device.Desktop.Pages.Controls.LoginControl.LoginResultType.None;
+                    this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                    {
+                        Pages.Dialogs.LoginDialog loginDialog = new Pages.Dialogs.LoginDialog(false);
+                        loginDialog.ShowDialog();
 
-                    // 認証エラー発生によるログインキャンセル
-                    loginCheckResult = loginDialog.LoginResult;
+                        // 認証エラー発生によるログインキャンセル
+                        loginCheckResult = loginDialog.LoginResult;
+                    })).Wait();
                     // Only a None result stops here. Any other dialog result goes on to the
                     // servicer login.
                     if (Pelvitia.MyCloudBoard.Device.Desktop.Pages.Controls.LoginControl.LoginResultType.None == loginCheckResult)
