@@ -2368,7 +2368,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
                 if (errorMsg != null)
                 {
-                    MessageBox.Show(MainWindow.GetInstance(), errorMsg, ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Error);
+                    this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+                    {
+                        MessageBox.Show(MainWindow.GetInstance(), errorMsg, ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Error);
+                    })).Wait();
                     this.StopProgress();
                     this._IsProcessing = false;
                     return;
@@ -2388,9 +2391,13 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                         }
                         else
                         {
-                            LoginDialog dialog = new LoginDialog(false);
-                            dialog.ShowDialog();
-                            LoginControl.LoginResultType ret = dialog.LoginResult;
+                            LoginControl.LoginResultType ret = LoginControl.LoginResultType.None;
+                            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+                            {
+                                LoginDialog dialog = new LoginDialog(false);
+                                dialog.ShowDialog();
+                                ret = dialog.LoginResult;
+                            })).Wait();
 
                             if (ret == LoginControl.LoginResultType.None)
                             {
@@ -2407,7 +2414,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                         isOfflineMode = true;
                         break;
                     default:
-                        MessageBox.Show(MainWindow.GetInstance(), ResourceManager.GetMessage("WDVE0057"), ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Error);
+                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+                        {
+                            MessageBox.Show(MainWindow.GetInstance(), ResourceManager.GetMessage("WDVE0057"), ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Error);
+                        })).Wait();
                         this.StopProgress();
                         this._IsProcessing = false;
                         return;
