@@ -564,6 +564,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             // カウント判定の正当性が成り立たないので、「再作成の必要があるリスト」とする
             isRegenerateList = true;
           }
+          else if ((i + 1) > nowDisplayList.Count || !(nowDisplayList[i] is ButtonListData))
+          {
+            isRegenerateList = true;
+          }
           else
           {
             i += 1;
@@ -571,6 +575,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         }
       }
       #endregion
+      if (!isRegenerateList && nowDisplayList != null && i != nowDisplayList.Count)
+      {
+        isRegenerateList = true;
+      }
       nowDisplayList = null;
 
       if (isRegenerateList)

@@ -389,12 +389,21 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 					{
 						needChanged = true;
 					}
+					else if (tileListIndex + 1 > groupTileListArray.Count() || !(groupTileListArray[tileListIndex] is ButtonListData))
+					{
+						needChanged = true;
+					}
 					else
 					{
 						tileListIndex++;
 					}
 				}
 				// if文終わり
+			}
+
+			if (!needChanged && groupTileListArray != null && tileListIndex != groupTileListArray.Count())
+			{
+				needChanged = true;
 			}
 
 			groupTileListArray = null;
