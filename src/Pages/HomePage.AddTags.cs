@@ -118,7 +118,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 foreach (NotebookListData targetNote in this.selectNoteList)
                 {
                     NotebookListData noteListData = null;
-                    bool pChk = false;
+                    bool isEntryLocked = false;
                     // At most 5 attempts 100 ms apart, so a busy entry is waited on for about half
                     // a second before giving up.
                     for (int c = 0; c < 5; c++)
@@ -133,11 +133,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                         }
                         else
                         {
-                            pChk = true;
+                            isEntryLocked = true;
                             break;
                         }
                     }
-                    if (!pChk)
+                    if (!isEntryLocked)
                     {
                         errorCount++; //失敗ノート数をインクリメント
                         continue;

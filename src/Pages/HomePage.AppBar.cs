@@ -331,7 +331,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages {
 												win.SelectTagCustomButton
 												, _BrowseTagList
 												, _CurrentBrowseTag
-												, _IsTextDots + 120d);
+												, _TextDots + TAG_SELECT_MAX_WIDTH_PARTS);
 			tagSelectMenu.OnTagSelectFinish += this.OnTagSelectFinish;
 			tagSelectMenu.Show();
 		}

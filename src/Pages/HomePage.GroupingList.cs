@@ -37,8 +37,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
 			List<AbstractListData> newlist = new List<AbstractListData>();
 
-			int Reg1 = 0;
-			int Reg2 = 0;
+			int tileRowSpan = 0;
+			int tileColumnSpan = 0;
 			// A forced refresh skips every comparison against the current panel.
 			bool needChanged = isForceRefresh;
 			int tileListIndex = 0;
@@ -136,15 +136,15 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 					// 100件よりぴったり多い
 					else
 					{
-						int UnitCount = _ViewDataCount / 100;
+						int fullPageCount = _ViewDataCount / 100;
 						if (_ViewDataCount % 100 == 0)
 						{
-							_StartItemCount = (UnitCount - 1) * 100;
+							_StartItemCount = (fullPageCount - 1) * 100;
 							takeRange = 100;
 						}
 						else
 						{
-							_StartItemCount = UnitCount * 100;
+							_StartItemCount = fullPageCount * 100;
 							takeRange = _ViewDataCount % 100;
 						}
 					}
@@ -158,8 +158,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 			ButtonListData btnListObj = new ButtonListData();
 			if (_StartItemCount != 0)
 			{
-				// Reg1 and Reg2 are still 0 here, so the previous-page button gets zero spans.
-				ButtonListData bldata = new ButtonListData { RowSpan = Reg1, ColumnSpan = Reg2, ButtonKind = btnListObj.GetListkindFromParent("PreviousPageButton") };
+				// tileRowSpan and tileColumnSpan are still 0 here, so the previous-page button gets zero spans.
+				ButtonListData bldata = new ButtonListData { RowSpan = tileRowSpan, ColumnSpan = tileColumnSpan, ButtonKind = btnListObj.GetListkindFromParent("PreviousPageButton") };
 				ItemList.Add(bldata);
 				groupingList.Add(ItemList);
 				newlist.Add(bldata);
@@ -248,8 +248,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 				if (tempGroup.Count == 0)
 				{
 					// この初期化()はキーごとに初期化かな。
-					Reg1 = 1;
-					Reg2 = 1;
+					tileRowSpan = 1;
+					tileColumnSpan = 1;
 
 					switch (sortKey)
 					{
@@ -270,8 +270,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 					}
 
 					// 別日付のときはここで初期化
-					tempTileData.RowSpan = Reg1;
-					tempTileData.ColumnSpan = Reg2;
+					tempTileData.RowSpan = tileRowSpan;
+					tempTileData.ColumnSpan = tileColumnSpan;
 
 					tempGroup.Add(tempTileData);
 					newlist.Add(tempTileData);
@@ -328,10 +328,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 					}
 				}
 
-				note.RowSpan = 1;
+				note.RowSpan = LIST_ROW_SPAN;
 
 				// 2画面方針の変更により 1 -> 5 へ変更
-				note.ColumnSpan = 5;
+				note.ColumnSpan = LIST_COLUMN_SPAN;
 				tempGroup.Add(note);
 				newlist.Add(note);
 
@@ -379,7 +379,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 				ItemList = new ListGroup<AbstractListData>();
 				// The next button takes the spans left by the last header, 1 if any group was made
 				// and 0 otherwise.
-				ButtonListData bldata = new ButtonListData { RowSpan = Reg1, ColumnSpan = Reg2, ButtonKind = btnListObj.GetListkindFromParent("NextPageButton") };
+				ButtonListData bldata = new ButtonListData { RowSpan = tileRowSpan, ColumnSpan = tileColumnSpan, ButtonKind = btnListObj.GetListkindFromParent("NextPageButton") };
 				ItemList.Add(bldata);
 				groupingList.Add(ItemList);
 				newlist.Add(bldata);
@@ -418,7 +418,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 					// 前回のノートリストパネル削除
 					this.stackHomeResult.Children.Remove(this.noteListPanel);
 
-					this.stackHomeResult.HorizontalAlignment = (HorizontalAlignment)Enum.Parse(typeof(HorizontalAlignment), "Stretch");
+					this.stackHomeResult.HorizontalAlignment = HorizontalAlignment.Stretch;
 
 					// 一覧表示状態と年月配列を指定してノートリストを初期化する。
 					this.noteListPanel = new NoteListPanel(ListDisplayMode.List, newlist, this.stackHomeResult.ActualHeight, this.stackHomeResult.ActualWidth);
@@ -430,7 +430,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 					this.noteListPanel.PreviousPageClick += this.noteListPanel_PreviousPageCommand;
 					this.noteListPanel.NextPageClick += this.noteListPanel_NextPageCommand;
 
-					this.noteListPanel.Visibility = (Visibility)Enum.Parse(typeof(Visibility), "Hidden");
+					this.noteListPanel.Visibility = Visibility.Hidden;
 				})).Wait();// ここまで
 
 				// パネルノートリスト描画処理は非同期(表示の実処理)

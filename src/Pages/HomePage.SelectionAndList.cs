@@ -517,8 +517,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
       foreach (NotebookListData item in list)
       {
         // RowspanとColumnspanが0のままだとエラーになるので暫定的に。。
-        item.RowSpan = 1;
-        item.ColumnSpan = 5; //特に理由はないが暫定で5にしておく
+        item.RowSpan = LIST_ROW_SPAN;
+        item.ColumnSpan = LIST_COLUMN_SPAN; //特に理由はないが暫定で5にしておく
         newlist.Add(item);
         // リストの各行要素比較
         if (!isRegenerateList)

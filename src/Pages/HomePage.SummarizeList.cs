@@ -105,15 +105,15 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages {
                     else
                     {
                         // 開始位置を調整する
-                        int nModCount = _ViewDataCount / 100;
+                        int fullPageCount = _ViewDataCount / 100;
                         if (_ViewDataCount % 100 == 0)
                         {	// 100の倍数で表示する
-                            _StartItemCount = (nModCount - 1) * 100;
+                            _StartItemCount = (fullPageCount - 1) * 100;
                             nMakeCount = 100;
                         }
                         else
                         {	// 100未満の数を表示する
-                            _StartItemCount = nModCount * 100;
+                            _StartItemCount = fullPageCount * 100;
                             nMakeCount = _ViewDataCount % 100;
                         }
                     }

@@ -426,7 +426,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 // The tag dialog is anchored to MainWindow's SelectTagCustomButton and receives
                 // the current tag list and browse tag. Its result comes back through
                 // OnTagSelectFinish.
-                var sd = new TagSelectDialog(Pages.MainWindow.GetInstance().SelectTagCustomButton, _BrowseTagList, _CurrentBrowseTag, _IsTextDots + 120);
+                var sd = new TagSelectDialog(Pages.MainWindow.GetInstance().SelectTagCustomButton, _BrowseTagList, _CurrentBrowseTag, _TextDots + TAG_SELECT_MAX_WIDTH_PARTS);
                 sd.OnTagSelectFinish += OnTagSelectFinish;
                 sd.Show();
             }

@@ -63,23 +63,23 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             }).Count();
 
             // 変える前のサイズ
-            _IsTextDots = 0;
+            _TextDots = 0;
 
             Size size = MeasureString(ResourceManager.GetMessage("SpecialTagAll"), TAG_SELECT_FONT_SIZE, TAG_SELECT_FONT_STYLE);
             double new_siz = Math.Ceiling(size.Width);
 
-            // _IsTextDots becomes the widest tag label in whole pixels, capped at 190. Labels 84.3
+            // _TextDots becomes the widest tag label in whole pixels, capped at 190. Labels 84.3
             // and 120.0 wide give 85 and then 120. A 212.7-wide label gives 190. The same rule
             // repeats for system and user tags below.
-            if (_IsTextDots < new_siz)
+            if (_TextDots < new_siz)
             {
-                if (190 >= new_siz)
+                if (TAG_SELECT_MAX_WIDTH_TEXT >= new_siz)
                 {
-                    _IsTextDots = new_siz;
+                    _TextDots = new_siz;
                 }
                 else
                 {
-                    _IsTextDots = 190;
+                    _TextDots = TAG_SELECT_MAX_WIDTH_TEXT;
                 }
             }
 
@@ -117,15 +117,15 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
                     new_siz = Math.Ceiling(size.Width);
 
-                    if (_IsTextDots < new_siz)
+                    if (_TextDots < new_siz)
                     {
-                        if (190 >= new_siz)
+                        if (TAG_SELECT_MAX_WIDTH_TEXT >= new_siz)
                         {
-                            _IsTextDots = new_siz;
+                            _TextDots = new_siz;
                         }
                         else
                         {
-                            _IsTextDots = 190;
+                            _TextDots = TAG_SELECT_MAX_WIDTH_TEXT;
                         }
                     }
 
@@ -156,15 +156,15 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 size = MeasureString(usrTag.DDC_tlist_tagText, TAG_SELECT_FONT_SIZE, TAG_SELECT_FONT_STYLE);
                 new_siz = Math.Ceiling(size.Width);
 
-                if (_IsTextDots < new_siz)
+                if (_TextDots < new_siz)
                 {
-                    if (190 >= new_siz)
+                    if (TAG_SELECT_MAX_WIDTH_TEXT >= new_siz)
                     {
-                        _IsTextDots = new_siz;
+                        _TextDots = new_siz;
                     }
                     else
                     {
-                        _IsTextDots = 190;
+                        _TextDots = TAG_SELECT_MAX_WIDTH_TEXT;
                     }
                 }
 

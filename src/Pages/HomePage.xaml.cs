@@ -134,7 +134,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
         private NoteListPanel noteListPanel;
 
-        private double _IsTextDots;
+        private double _TextDots;
 
         /// <summary>
         /// デスト

@@ -556,12 +556,12 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             List<TagListData> noteTags = new List<TagListData>(this._noteData.DDC_note_noteTags.Count);
             foreach (string tagId in this._noteData.DDC_note_noteTags)
             {
-                TagListData tags = LocalCacheManager.GetTagListData(tagId);
-                if (tags != null
-                    && tags.DDC_tlist_status != TagSyncStatus.WaitDelete
-                    && tags.DDC_tlist_status != TagSyncStatus.UnderDelete)
+                TagListData tagData = LocalCacheManager.GetTagListData(tagId);
+                if (tagData != null
+                    && tagData.DDC_tlist_status != TagSyncStatus.WaitDelete
+                    && tagData.DDC_tlist_status != TagSyncStatus.UnderDelete)
                 {
-                    noteTags.Add(tags);
+                    noteTags.Add(tagData);
                 }
             }
 
@@ -574,7 +574,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
             // タグ情報をテキストとして連結する
             bool hasManualTag = false;
-            StringBuilder tags2 = new StringBuilder();
+            StringBuilder tagText = new StringBuilder();
             foreach (TagListData tag in tagSorted)
             {
                 // ユーザ登録タグがあるか否か
@@ -582,18 +582,18 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 {
                     hasManualTag = true;
                 }
-                if (0 < tags2.Length)
+                if (0 < tagText.Length)
                 {
                     // Tags are joined with an ideographic comma. For example, tags A and B give
                     // "A、B".
-                    tags2.Append('、');
+                    tagText.Append('、');
                 }
-                tags2.Append(tag.DDC_tlist_tagText);
+                tagText.Append(tag.DDC_tlist_tagText);
             }
             // With no tags, RegisterdTag keeps whatever text it already had.
-            if (0 < tags2.Length)
+            if (0 < tagText.Length)
             {
-                this.RegisterdTag.Text = string.Format(ResourceManager.GetMessage("MainPageTagLabel_Text"), tags2.ToString());
+                this.RegisterdTag.Text = string.Format(ResourceManager.GetMessage("MainPageTagLabel_Text"), tagText.ToString());
             }
             if (hasManualTag)
             {

@@ -47,6 +47,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         private const Int32 SAVEDATA_CONFIRM_WAIT_RETRY_MAX = 300;
         /// <summary>保存確認(能動)の待ち時間(ms)</summary>
         private const Int32 SAVEDATA_CONFIRM_WAIT_RETRY_TIME = 100;
+        /// <summary>一覧の1ページの表示件数</summary>
+        private const Int32 PAGINATION_NUM = 100;
         #endregion
         #region メンバー
         /// <summary>再生エンジンの保存確認(能動)中</summary>
@@ -506,16 +508,16 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             }
         }
         /// <summary>
-        /// Paging steps by SAVEDATA_CONFIRM_WAIT_RETRY_TIME items (100 per page). From a start of
+        /// Paging steps by PAGINATION_NUM items (100 per page). From a start of
         /// 200 this moves to 100, and from 0 the guard leaves the page as it is.
         /// </summary>
         public void noteListPanel_PreviousPageCommand(object sender, EventArgs e)
         {
             // The guard keeps the start from going below 0.
-            if (((Int32)(_StartItemCount - SAVEDATA_CONFIRM_WAIT_RETRY_TIME)) >= 0)
+            if (_StartItemCount - PAGINATION_NUM >= 0)
             {
                 StartProgress(ResourceManager.GetMessage("WDVI0009"), false);
-                _StartItemCount -= SAVEDATA_CONFIRM_WAIT_RETRY_TIME;
+                _StartItemCount -= PAGINATION_NUM;
                 _IsViewReflesh = true;
                 SortList();
             }
@@ -527,10 +529,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         /// </summary>
         public void noteListPanel_NextPageCommand(object sender, EventArgs e)
         {
-            if ((Int32)(_StartItemCount + SAVEDATA_CONFIRM_WAIT_RETRY_TIME) <= _ViewDataCount)
+            if (_StartItemCount + PAGINATION_NUM <= _ViewDataCount)
             {
                 StartProgress(ResourceManager.GetMessage("WDVI0009"), false);
-                _StartItemCount += SAVEDATA_CONFIRM_WAIT_RETRY_TIME;
+                _StartItemCount += PAGINATION_NUM;
                 _IsViewReflesh = true;
                 SortList();
             }
@@ -634,7 +636,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     // 今の表示開始位置が見つかった場合
 
                     // 全ノート数を一画面の表示数で割る
-                    _StartItemCount = ((Int32)Math.Floor(recStartItemCount / (double)SAVEDATA_CONFIRM_WAIT_RETRY_TIME)) * SAVEDATA_CONFIRM_WAIT_RETRY_TIME;
+                    _StartItemCount = ((Int32)Math.Floor(recStartItemCount / (double)PAGINATION_NUM)) * PAGINATION_NUM;
                     if (_StartItemCount < 0)
                     {
                         _StartItemCount = 0;
@@ -645,10 +647,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             // 表示する部分のリストをビューのリストに格納
             _ViewDataCount = sortedNoteList.Count;
             // viewCount is the number of items on the current page, at most one page (100).
-            int viewCount = SAVEDATA_CONFIRM_WAIT_RETRY_TIME;
+            int viewCount = PAGINATION_NUM;
             // This clamp keeps GetRange below within the list. With 250 items and a start of 300,
             // viewCount is -50, so the start moves to 200 and viewCount becomes 250 % 100 = 50.
-            if (_ViewDataCount < _StartItemCount + SAVEDATA_CONFIRM_WAIT_RETRY_TIME)
+            if (_ViewDataCount < _StartItemCount + PAGINATION_NUM)
             {
                 viewCount = _ViewDataCount - _StartItemCount;
                 if (0 >= viewCount)
@@ -661,18 +663,18 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                     }
                     else
                     {
-                        int mod = _ViewDataCount / SAVEDATA_CONFIRM_WAIT_RETRY_TIME;
-                        // With an exact multiple, the last full page is used. For 300 items, mod
+                        int fullPageCount = _ViewDataCount / PAGINATION_NUM;
+                        // With an exact multiple, the last full page is used. For 300 items, fullPageCount
                         // is 3, so the start becomes 200 and 100 items are shown.
-                        if (_ViewDataCount % SAVEDATA_CONFIRM_WAIT_RETRY_TIME == 0)
+                        if (_ViewDataCount % PAGINATION_NUM == 0)
                         {
-                            _StartItemCount = (mod - 1) * SAVEDATA_CONFIRM_WAIT_RETRY_TIME;
-                            viewCount = SAVEDATA_CONFIRM_WAIT_RETRY_TIME;
+                            _StartItemCount = (fullPageCount - 1) * PAGINATION_NUM;
+                            viewCount = PAGINATION_NUM;
                         }
                         else
                         {
-                            _StartItemCount = mod * SAVEDATA_CONFIRM_WAIT_RETRY_TIME;
-                            viewCount = _ViewDataCount % SAVEDATA_CONFIRM_WAIT_RETRY_TIME;
+                            _StartItemCount = fullPageCount * PAGINATION_NUM;
+                            viewCount = _ViewDataCount % PAGINATION_NUM;
                         }
                     }
                 }
@@ -700,7 +702,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             }
             // "Next" is offered only when items remain beyond this page. With 200 items and a
             // start of 100, 200 < 200 is false, so it is not shown.
-            if (_StartItemCount + SAVEDATA_CONFIRM_WAIT_RETRY_TIME < _ViewDataCount)
+            if (_StartItemCount + PAGINATION_NUM < _ViewDataCount)
             {
                 // つぎへ
                 ButtonListData addData = new ButtonListData();
@@ -2007,7 +2009,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             // グリッドの選択を解除
             noteListPanel.AllNoteDeselect();
 
-            if (SAVEDATA_CONFIRM_WAIT_RETRY_TIME < _StoreData.Count)
+            if (PAGINATION_NUM < _StoreData.Count)
             {
                 foreach (NotebookListData data in _StoreData)
                 {
