@@ -415,7 +415,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages {
 			}
 
 			List<object> optPram = new List<object>();
-			optPram.Add((string)servicer.ServicerId);
+			optPram.Add(servicer.ServicerId);
 
 			//ページINDEXは不要
 			MainWindow.GetInstance().NavigatePage(typeof(PhotobookPage), optPram, GetPageState(), false, RecoveryCache);

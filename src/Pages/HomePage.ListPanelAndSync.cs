@@ -321,7 +321,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             tempSortCond.SortKind = SessionEntity.SortingKey;
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
-                SortAppBarButton.Content = (Object)tempSortCond.DisplayPageLabel;
+                SortAppBarButton.Content = tempSortCond.DisplayPageLabel;
             })).Wait();
 
             // タグで絞込み

@@ -41,7 +41,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
 
         if (note == null)
         {
-          global::System.Windows.MessageBox.Show((global::System.Windows.Window)MainWindow.GetInstance(), ResourceManager.GetMessage("WDVE0046", "20000"),
+          global::System.Windows.MessageBox.Show(MainWindow.GetInstance(), ResourceManager.GetMessage("WDVE0046", "20000"),
                   ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
           return;
         }
@@ -57,12 +57,12 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         // error.message dialog instead of the WDVE0175 message.
         if(error.GetType() == typeof(OutOfMemoryException))
         {
-          global::System.Windows.MessageBox.Show((global::System.Windows.Window)MainWindow.GetInstance(), ResourceManager.GetMessage("WDVE0175"),
+          global::System.Windows.MessageBox.Show(MainWindow.GetInstance(), ResourceManager.GetMessage("WDVE0175"),
                   ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Hand);
           return;
         }
 
-        global::System.Windows.MessageBox.Show((global::System.Windows.Window)MainWindow.GetInstance(), error.Message,
+        global::System.Windows.MessageBox.Show(MainWindow.GetInstance(), error.Message,
           ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Hand);
         return;
       }
@@ -129,7 +129,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
       // Tag edits are refused until the app update has completed.
       if (!AppUpdateControl.IsUpdateComplete)
       {
-        global::System.Windows.MessageBox.Show((global::System.Windows.Window)MainWindow.GetInstance(), ResourceManager.GetMessage("WDVW0031"),
+        global::System.Windows.MessageBox.Show(MainWindow.GetInstance(), ResourceManager.GetMessage("WDVW0031"),
                 ResourceManager.GetMessage("APP_NAME"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
         return;
       }

@@ -524,9 +524,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             // 添付変更をしたのでノートに合わせた表示倍率を初期値にする
             if (ImageScaleSlider.Value != 1.0)
             {
-                // The slider value is an index into SPAN_ZOOM_FACTOR, not a factor. If 1.0F is not
+                // The slider value is an index into SPAN_ZOOM_FACTOR, not a factor. If INITIAL_ZOOM_FACTOR is not
                 // in the array, the slider is left as it is.
-                int index = Array.IndexOf(SPAN_ZOOM_FACTOR, 1.0F);
+                int index = Array.IndexOf(SPAN_ZOOM_FACTOR, INITIAL_ZOOM_FACTOR);
                 if (index != -1)
                 {
                     ImageScaleSlider.Value = index;

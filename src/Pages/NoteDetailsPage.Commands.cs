@@ -274,9 +274,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                         imgFileName = imgFileName.Substring("att_".Length);
                     }
 
-                    string strDestFileName = String.Format("{0}", imgFileName);
                     // チョップファイル名取得
-                    string outName = Utility.ChopFilenameAsync(outFolder, strDestFileName);
+                    string outName = Utility.ChopFilenameAsync(outFolder, imgFileName);
                     // ファイルコピーを行う
                     try
                     {

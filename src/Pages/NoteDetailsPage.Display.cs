@@ -457,7 +457,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             // 画像の拡大縮小を初期化
             if (this.ImageScaleSlider.Value != 1.0)
             {
-                int i = System.Array.IndexOf(SPAN_ZOOM_FACTOR, 1f);
+                int i = System.Array.IndexOf(SPAN_ZOOM_FACTOR, INITIAL_ZOOM_FACTOR);
                 if (i != -1)
                 {
                     this.ImageScaleSlider.Value = (double)i;

@@ -195,7 +195,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                                             continue;
                                         }
                                         IEnumerable<TagListData> tagsCache = LocalCacheManager.GetTagList().GetInternalTagData().Values;
-                                        if (checkTags == null) checkTags = item => item.DDC_tlist_tagText == (string)appendTagData.TagName;
+                                        if (checkTags == null) checkTags = item => item.DDC_tlist_tagText == appendTagData.TagName;
                                         var checkTag = tagsCache.Where(checkTags).Select(item => item.DDC_tlist_tagId);
                                         if (checkTag.Count() == 0)
                                         {
@@ -474,8 +474,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
             if (ImageScaleSlider.Value != 1.0) 
             {                  
                 // The slider value is an index into SPAN_ZOOM_FACTOR. It is set to the index of
-                // 1.0f and left unchanged if that factor is not in the table.
-                int index = System.Array.IndexOf<float>(SPAN_ZOOM_FACTOR, 1.0f);
+                // INITIAL_ZOOM_FACTOR and left unchanged if that factor is not in the table.
+                int index = System.Array.IndexOf<float>(SPAN_ZOOM_FACTOR, INITIAL_ZOOM_FACTOR);
                 if (index != -1)
                 {
                     ImageScaleSlider.Value = index;

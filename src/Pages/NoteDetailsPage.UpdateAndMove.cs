@@ -385,8 +385,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 return null;
             }
 
-            StorageFolder noteDir = CacheDirectoryAccesor.GetNoteDirAsync( drawersDir, notebookId, false );
-            return noteDir;
+            return CacheDirectoryAccesor.GetNoteDirAsync( drawersDir, notebookId, false );
         }
 
         /// <summary>

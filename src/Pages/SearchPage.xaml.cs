@@ -2199,8 +2199,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                                         {
                                             cName = cName.Substring("att_".Length);
                                         }
-                                        string desiredName = string.Format("{0}", cName);
-                                        desiredName = Utility.ChopFilenameAsync(outFolder, desiredName);
+                                        string desiredName = Utility.ChopFilenameAsync(outFolder, cName);
 
                                         try
                                         {
@@ -3017,9 +3016,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
         private void OnAdvantageSelectFinish(DDCCode.AdvantageKindType result)
         {
             // 処理の振り分け
-            DDCCode.AdvantageKindType selectKind = result;
             // Only download and copy are handled. Other kinds are ignored.
-            switch (selectKind)
+            switch (result)
             {
                 case DDCCode.AdvantageKindType.Download:
                     OnDownloadAppBarButton();

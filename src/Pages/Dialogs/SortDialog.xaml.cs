@@ -20,7 +20,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages.Dialogs
         /// currentSortKey chooses the checked row and its arrow. sender is the button the dialog
         /// opens beneath. Only Photo or Unknown for browseTagKind shows the shooting-date row.
         /// </summary>
-        public SortDialog(DDCCode.SortingKey currentSortKey, Button sender, DDCCode.NotebookKind browseTagKind = DDCCode.NotebookKind.Unknown)   // V3.3 L6-3 データ化BoxでPhoto選択時は撮影日時も入れる
+        public SortDialog(DDCCode.SortingKey currentSortKey, Button sender, DDCCode.NotebookKind browseTagKind = DDCCode.NotebookKind.Unknown)   // データ化BoxでPhoto選択時は撮影日時も入れる
         {
             InitializeComponent();
             this._Sender = sender;
@@ -87,7 +87,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages.Dialogs
             // 撮影日時
             // 
             SortConditionData shootDateData = null;
-            switch (browseTagKind)  // V3.3 L6-3 データ化BoxでPhoto選択時は撮影日時も入れる
+            switch (browseTagKind)  // データ化BoxでPhoto選択時は撮影日時も入れる
             {
                 case DDCCode.NotebookKind.Photo:
                 // Unknown is the default for browseTagKind, so callers that pass no kind still get
