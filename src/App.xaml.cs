@@ -82,8 +82,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
                 {
                     // 自動ログイン
                     RestJsonResultEntity restJsonResultEntity = RestControle.DDC_REST_auto_login(userSettingEntity);
-                    // 0 means success; the session is filled only when an authkey also came back.
-                    if ((int)restJsonResultEntity.Result == 0)
+                    // Normal means success; the session is filled only when an authkey also came back.
+                    if (restJsonResultEntity.Result == RestControle.RestResultType.Normal)
                     {
                         string authkey = JsonUtility.GetNamedString(restJsonResultEntity.ProcResultData, "authkey");
                         if (authkey != null)
@@ -162,14 +162,14 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
             // 言語情報の初期化を行う
             InitThread();
 
-            String version = "";
+            String assemblyGuid = "";
             try
             {
                 System.Reflection.Assembly myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
                 // Without a GuidAttribute the cast yields null and Value throws; the catch leaves
-                // version empty, so the name is the product name alone.
+                // assemblyGuid empty, so the name is the product name alone.
                 GuidAttribute guidAttributeLib = (GuidAttribute)Attribute.GetCustomAttribute(myAssembly, typeof(GuidAttribute));
-                version = guidAttributeLib.Value;
+                assemblyGuid = guidAttributeLib.Value;
             }
             catch
             {
@@ -179,7 +179,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
             path.Append(System.Windows.Forms.Application.ProductName);
             // Product name plus assembly GUID names both the IPC port and the mutex, so builds
             // with different GUIDs run side by side.
-            path.Append(version);
+            path.Append(assemblyGuid);
 
             // 以下のRemoteインターフェイスはアプリケーション単位で分ける
             // （アプリケーション間の通信はComponent指向にした方が良いとのこと）
@@ -193,7 +193,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
             // the same port name and takes the else branch.
             if (StartIpcServer(path.ToString(), mcl_client_ipc_name))
             {
-                _mutex = new Mutex(false, System.Windows.Forms.Application.ProductName + version);
+                _mutex = new Mutex(false, System.Windows.Forms.Application.ProductName + assemblyGuid);
                 // A zero timeout takes ownership without blocking; the result is not checked.
                 _mutex.WaitOne(0, false);
 

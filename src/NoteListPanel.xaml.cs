@@ -82,10 +82,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
         private ScrollViewer scrollBarThumbnail = null;
         private ScrollViewer scrollBarList = null;
         private ScrollViewer scrollBarSummarize = null;
-        private double scrollBarThumbnailGroupWidthOffset;
-        private double scrollBarThumbnailWidthOffset;
-        private double scrollBarListWidthOffset;
-        private double scrollBarSummarizeWidthOffset;
+        private double scrollBarThumbnailGroupVerticalOffset;
+        private double scrollBarThumbnailVerticalOffset;
+        private double scrollBarListVerticalOffset;
+        private double scrollBarSummarizeVerticalOffset;
         public class SelectedChangedEventArgs : EventArgs
         {
             public ListBox ChangedListBox { get; set; }
@@ -1186,27 +1186,22 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
             // When a viewer is resized, the current mode's last recorded vertical offset is
             // applied again, so a relayout keeps the position. The current mode's viewer field
             // must be set when this runs.
-            double test = 0;
             switch (this._DisplayMode)
             {
                 case DDCCode.ListDisplayMode.ThumbnailGroup:
-                    test = scrollBarThumbnailGroupWidthOffset;
-                    scrollBarThumbnailGroup.ScrollToVerticalOffset(test);
+                    scrollBarThumbnailGroup.ScrollToVerticalOffset(scrollBarThumbnailGroupVerticalOffset);
                     break;
                 case DDCCode.ListDisplayMode.Thumbnail:
                 case DDCCode.ListDisplayMode.Summarize2Thumbnail:
                 case DDCCode.ListDisplayMode.ThumbnailPhotobook:
-                    test = scrollBarThumbnailWidthOffset;
-                    scrollBarThumbnail.ScrollToVerticalOffset(test);
+                    scrollBarThumbnail.ScrollToVerticalOffset(scrollBarThumbnailVerticalOffset);
                     break;
                 case DDCCode.ListDisplayMode.List:
                 case DDCCode.ListDisplayMode.Summarize2List:
-                    test = scrollBarListWidthOffset;
-                    scrollBarList.ScrollToVerticalOffset(test);
+                    scrollBarList.ScrollToVerticalOffset(scrollBarListVerticalOffset);
                     break;
                 case DDCCode.ListDisplayMode.Summarize:
-                    test = scrollBarSummarizeWidthOffset;
-                    scrollBarSummarize.ScrollToVerticalOffset(test);
+                    scrollBarSummarize.ScrollToVerticalOffset(scrollBarSummarizeVerticalOffset);
                     break;
             }
         }
@@ -1229,23 +1224,23 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
                     scrollBar.ScrollToTop();
                 }
                 // The offset is stored per display mode so that a later resize can restore that
-                // mode's position. The fields named WidthOffset hold vertical offsets.
+                // mode's position.
                 switch (this._DisplayMode)
                 {
                     case DDCCode.ListDisplayMode.ThumbnailGroup:
-                        scrollBarThumbnailGroupWidthOffset = scrollBar.VerticalOffset;
+                        scrollBarThumbnailGroupVerticalOffset = scrollBar.VerticalOffset;
                         break;
                     case DDCCode.ListDisplayMode.Thumbnail:
                     case DDCCode.ListDisplayMode.Summarize2Thumbnail:
                     case DDCCode.ListDisplayMode.ThumbnailPhotobook:
-                        scrollBarThumbnailWidthOffset = scrollBar.VerticalOffset;
+                        scrollBarThumbnailVerticalOffset = scrollBar.VerticalOffset;
                         break;
                     case DDCCode.ListDisplayMode.List:
                     case DDCCode.ListDisplayMode.Summarize2List:
-                        scrollBarListWidthOffset = scrollBar.VerticalOffset;
+                        scrollBarListVerticalOffset = scrollBar.VerticalOffset;
                         break;
                     case DDCCode.ListDisplayMode.Summarize:
-                        scrollBarSummarizeWidthOffset = scrollBar.VerticalOffset;
+                        scrollBarSummarizeVerticalOffset = scrollBar.VerticalOffset;
                         break;
                 }
             }

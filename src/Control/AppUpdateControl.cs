@@ -15,7 +15,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
         private static bool _IsUpdateComplete = false;
         public static bool IsUpdateComplete { get { return _IsUpdateComplete; } }
 
-        private static readonly object _AutoSyncThreadLock = new object();
+        private static readonly object _UpdateLock = new object();
 
         private const Int32 MAX_RETRY_COUNT = 3;
         private const double RETRY_INTERVAL = 3;
@@ -36,7 +36,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
         {
             // This serialises concurrent callers. A second caller blocks until the first finishes,
             // then returns at once if that run completed.
-            lock (_AutoSyncThreadLock)
+            lock (_UpdateLock)
             {
                 if (true == _IsUpdateComplete)
                 {

@@ -21,12 +21,12 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
             {
                 algo.IV = (iv as PortingBuffer).Buffer;
             }
-            using (ICryptoTransform encryptor = algo.CreateDecryptor())
+            using (ICryptoTransform decryptor = algo.CreateDecryptor())
             {
                 using (MemoryStream stream = new MemoryStream())
                 {
                     // Create a CryptoStream to decrypt 
-                    using (CryptoStream cstream = new CryptoStream(stream, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream cstream = new CryptoStream(stream, decryptor, CryptoStreamMode.Write))
                     {
                         cstream.Write(buffer, 0, (int)data.Length);
                         cstream.Flush();

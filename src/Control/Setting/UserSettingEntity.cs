@@ -136,7 +136,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting
             set => SetProperty(ref l4, value);
         }
 
-        /// <summary>自動同期実行間隔(単位：秒 ※初期値：30)</summary>
+        /// <summary>自動同期実行間隔(単位：分 ※初期値：30)</summary>
         public int AutoSyncInterval
         {
             get => l5;
