@@ -373,23 +373,23 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                     int[] Ids = pictureBitmap.PropertyIdList;
                     // The first date tag is tried, then the second as a fallback. If neither
                     // exists, the photo date is "".
-                    int IndexToExifIfdTag = Array.IndexOf(Ids, 0x9003/*36867*/);
-                    if (IndexToExifIfdTag == -1)
+                    int dateTagIndex = Array.IndexOf(Ids, 0x9003/*36867*/);
+                    if (dateTagIndex == -1)
                     {
-                        IndexToExifIfdTag = Array.IndexOf(Ids, 0x0132/*306*/);
-                        if (IndexToExifIfdTag == -1)
+                        dateTagIndex = Array.IndexOf(Ids, 0x0132/*306*/);
+                        if (dateTagIndex == -1)
                         {
                             data.DDC_attach_exifPhotoDate = "";
                         }
                     }
-                    if (IndexToExifIfdTag != -1)
+                    if (dateTagIndex != -1)
                     {
-                        PropertyItem TmpItem = pictureBitmap.PropertyItems[IndexToExifIfdTag];
+                        PropertyItem dateItem = pictureBitmap.PropertyItems[dateTagIndex];
                         // Exactly 19 ASCII bytes in the form "yyyy:MM:dd HH:mm:ss" are read. The
                         // colons in the date part become slashes to match the app's date format. A
                         // shorter value or a bad date throws and lands in the catch.
-                        String TmpDate = Encoding.ASCII.GetString(TmpItem.Value, 0, 19);
-                        String PhotoDate = DateTime.ParseExact(TmpDate, "yyyy:MM:dd HH:mm:ss", null).ToString("yyyy/MM/dd HH:mm:ss");
+                        String exifDate = Encoding.ASCII.GetString(dateItem.Value, 0, 19);
+                        String PhotoDate = DateTime.ParseExact(exifDate, "yyyy:MM:dd HH:mm:ss", null).ToString("yyyy/MM/dd HH:mm:ss");
 
                         data.DDC_attach_exifPhotoDate = PhotoDate;
                     }
@@ -2150,7 +2150,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
             bool isTagListUpdate = false;
             bool isTagItemExistWaitingUpdate = false;
 
-            List<String> searchBacktagCount = new List<String>();
+            List<String> unmatchedTagIds = new List<String>();
             List<String> searchBackTagID = noteData.DDC_note_noteTags;
             // ノートの所持するタグ毎にループ
             foreach (String currentTagId in searchBackTagID)
@@ -2186,7 +2186,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                     {
                         // Temporary tags with no matching entry are collected and removed from the
                         // note only after the loop.
-                        searchBacktagCount.Add(currentTagId);// 検索に引っかからなかった仮タグの措置場所
+                        unmatchedTagIds.Add(currentTagId);// 検索に引っかからなかった仮タグの措置場所
                     }
 
                     continue;
@@ -2208,7 +2208,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                     }
                     else
                     {
-                        searchBacktagCount.Add(currentTagId);// 検索に引っかからなかった仮タグの措置場所
+                        unmatchedTagIds.Add(currentTagId);// 検索に引っかからなかった仮タグの措置場所
                     }
                 }
             }
@@ -2239,7 +2239,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                 LocalCacheManager.SaveTaglistAsync();
             }
 
-            foreach (String deleteTag in searchBacktagCount)
+            foreach (String deleteTag in unmatchedTagIds)
             {
                 noteData.DDC_note_remove_tagid(deleteTag);
             }

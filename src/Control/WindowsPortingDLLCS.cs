@@ -1066,14 +1066,14 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                     if (!System.IO.File.Exists(strNewPath)) { throw; }
                     exOld = ex;
                     // 別名で試行
-                    string fullname = System.IO.Path.GetFileNameWithoutExtension(desiredNewName);
+                    string baseName = System.IO.Path.GetFileNameWithoutExtension(desiredNewName);
                     string extname = System.IO.Path.GetExtension(desiredNewName);
 
                     // たまたまファイルがない場合は 最初には成功するので再生成
                     for (int i = 1; i < int.MaxValue; i++)
                     {
                         StringBuilder sb = new StringBuilder();
-                        sb.Append(fullname);
+                        sb.Append(baseName);
                         sb.Append(failerPrefixName);
                         sb.Append(i);
                         sb.Append(failerSuffixName);
@@ -1301,14 +1301,14 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                             if (!System.IO.File.Exists(path)) { throw; }
                             exOld = ex;
                             // 別名で試行
-                            string fullname = System.IO.Path.GetFileNameWithoutExtension(desiredName);
+                            string baseName = System.IO.Path.GetFileNameWithoutExtension(desiredName);
                             string extname = System.IO.Path.GetExtension(desiredName);
 
                             // たまたまファイルがない場合は 最初には成功するので再生成
                             for (int i = 1; i < int.MaxValue; i++)
                             {
                                 StringBuilder sb = new StringBuilder();
-                                sb.Append(fullname);
+                                sb.Append(baseName);
                                 sb.Append(failerPrefixName);
                                 sb.Append(i);
                                 sb.Append(failerSuffixName);

@@ -474,7 +474,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
                 // image is never enlarged. With no shrink and no turn there is nothing to encode.
                 // The file is then only copied when dest is a different path, and left untouched
                 // when it is the same.
-                double scale = MathOutputSacleRatio(sourceFrame, longSideSize);
+                double scale = CalcOutputScaleRatio(sourceFrame, longSideSize);
                 if (1 > scale)
                 {
                     resizedFrame = new TransformedBitmap(sourceFrame, new ScaleTransform(scale, scale));
@@ -631,7 +631,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
                 {
                     transformGroup.Children.Add(new RotateTransform((int)angle));
                 }
-                double scale = MathOutputSacleRatio(sourceFrame, longSideSize);
+                double scale = CalcOutputScaleRatio(sourceFrame, longSideSize);
                 if (1 > scale)
                 {
                     transformGroup.Children.Add(new ScaleTransform(scale, scale));
@@ -690,7 +690,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
                 {
                     transformGroup.Children.Add(new RotateTransform((int)angle));
                 }
-                double scale = MathOutputSacleRatio(sourceFrame, longSideSize);
+                double scale = CalcOutputScaleRatio(sourceFrame, longSideSize);
                 if (1 > scale)
                 {
                     transformGroup.Children.Add(new ScaleTransform(scale, scale));
@@ -749,7 +749,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
                 {
                     transformGroup.Children.Add(new RotateTransform((int)angle));
                 }
-                double scale = MathOutputSacleRatio(sourceFrame, longSideSize);
+                double scale = CalcOutputScaleRatio(sourceFrame, longSideSize);
                 if (1 > scale)
                 {
                     transformGroup.Children.Add(new ScaleTransform(scale, scale));
@@ -814,7 +814,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
         /// resize (1.0). For example, 4000x3000 with 1600 gives 0.4, i.e. 1600x1200. Factors above
         /// 1 are returned as they are, but callers only apply factors below 1.
         /// </summary>
-        private static double MathOutputSacleRatio(BitmapFrame frame, uint longSideSize)
+        private static double CalcOutputScaleRatio(BitmapFrame frame, uint longSideSize)
         {
             if (0 == longSideSize)
             {
@@ -877,40 +877,40 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
                     }
 
                     // サムネイルのサイズを短辺450以下・長辺1024以下に調節
-                    int iFront = decoder.Frames[0].PixelHeight;
-                    int iSide = decoder.Frames[0].PixelWidth;
-                    int Long;  //元画像のピクセル数の長い方
-                    int Short; //元画像のピクセル数の短い方
+                    int height = decoder.Frames[0].PixelHeight;
+                    int width = decoder.Frames[0].PixelWidth;
+                    int longSide;  //元画像のピクセル数の長い方
+                    int shortSide; //元画像のピクセル数の短い方
 
-                    if (iSide < iFront)
+                    if (width < height)
                     {
-                        Long = iFront;
-                        Short = iSide;
+                        longSide = height;
+                        shortSide = width;
                     }
                     else
                     {
-                        Long = iSide;
-                        Short = iFront;
+                        longSide = width;
+                        shortSide = height;
                     }
-                    double cutSize;
+                    double scale;
                     // The short side is capped at 450 and the long side at 1024, and images are
                     // never enlarged. For example, 4000x3000 gives 450/3000 = 0.15, i.e. 600x450.
                     // For 3000x1000, 0.45 would give a long side of 1350, so the factor becomes
                     // 1024/3000 ≈ 0.341, i.e. 1024x341. For 2000x400 the factor starts at 1, then
                     // becomes 0.512, i.e. 1024x205.
-                    if (450 >= Short)
+                    if (450 >= shortSide)
                     {
-                        cutSize = 1;
+                        scale = 1;
                     }
                     else
                     {
-                        cutSize = 450 / (double)Short;
+                        scale = 450 / (double)shortSide;
                     }
 
                     // 1024を超えたら、1024に合わせる
-                    if (1024D < cutSize * Long)
+                    if (1024D < scale * longSide)
                     {
-                        cutSize = 1024D / Long;
+                        scale = 1024D / longSide;
                     }
 
                     // サムネイル生成の用意
@@ -918,9 +918,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
                     var destEncoder = new JpegBitmapEncoder();
 
                     TransformGroup transformGroup = new TransformGroup();
-                    if (1 > cutSize)
+                    if (1 > scale)
                     {
-                        transformGroup.Children.Add(new ScaleTransform(cutSize, cutSize));
+                        transformGroup.Children.Add(new ScaleTransform(scale, scale));
                     }
 
                     // サムネイル画像化

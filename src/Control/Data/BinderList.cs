@@ -143,35 +143,35 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 		/// <returns></returns>
 		public static BinderList ValueOf ( JsonObject jsonData )
 		{
-			BinderList dlist = new BinderList ();
+			BinderList result = new BinderList ();
 
 			// ドロワーID
-			dlist.DDC_blist_drawerId = Common.JsonUtility.GetNamedLong ( jsonData, "drawerId", 0 ).ToString ();
+			result.DDC_blist_drawerId = Common.JsonUtility.GetNamedLong ( jsonData, "drawerId", 0 ).ToString ();
 
 
 			// バインダーリストを取得
-			JsonArray blist = Common.JsonUtility.GetNamedArray ( jsonData, "binder" );
+			JsonArray binderArray = Common.JsonUtility.GetNamedArray ( jsonData, "binder" );
 			// A missing "binder" array gives an empty list. With duplicate IDs the later entry
 			// wins, and binders without IDs all fall under "0".
-			if ( null != blist )
+			if ( null != binderArray )
 			{
 				// バインダーの数を取得
-				int length = (int)(blist.Count);
+				int length = binderArray.Count;
 
 				// バインダーの数だけ繰り返し
 				for ( int i = 0; i < length; ++i )
 				{
 					// GetObjectAt throws for a non-object element, and nothing here catches it, so
 					// the whole parse fails.
-					JsonObject binder = blist.GetObjectAt ( (UInt32)(i) );
+					JsonObject binder = binderArray.GetObjectAt ( (UInt32)(i) );
 
 					BinderListData data = BinderListData.ValueOf ( binder );
-					dlist.DDC_blist_add_binder ( data );
+					result.DDC_blist_add_binder ( data );
 				}
 			}
 
 
-			return dlist;
+			return result;
 		}
 
 

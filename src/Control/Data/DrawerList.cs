@@ -151,20 +151,20 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 
 
 			// ドロワーリストを取得
-			JsonArray dle = Common.JsonUtility.GetNamedArray ( jsonData, "drawer" );
+			JsonArray drawerArray = Common.JsonUtility.GetNamedArray ( jsonData, "drawer" );
 			// A missing "drawer" array gives an empty list. With duplicate drawer IDs the later
 			// entry wins, and drawers without IDs collapse under "0".
-			if ( null != dle )
+			if ( null != drawerArray )
 			{
 				// ドロワーの数を取得
-				int length = (int)(dle.Count);
+				int length = drawerArray.Count;
 
 				// ドロワーの数だけ繰り返し
 				for ( int i = 0; i < length; ++i )
 				{
 					// GetObjectAt throws for a non-object element, and nothing here catches it, so
 					// the whole parse fails.
-					JsonObject drawer = dle.GetObjectAt ( (UInt32)(i) );
+					JsonObject drawer = drawerArray.GetObjectAt ( (UInt32)(i) );
 
 					DrawerListData data = DrawerListData.ValueOf ( drawer );
 					dlist.DDC_dlist_add_drawer ( data );

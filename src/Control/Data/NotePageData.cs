@@ -248,18 +248,18 @@ namespace  Pelvitia.MyCloudBoard.Device.Desktop.Control.Data {
             if (attachArray != null) {
                 for (int i = 0, i_len = attachArray.Count; i < i_len; i++) {
                     // GetObjectAt takes a uint index, so the int counter is cast.
-                    JsonObject wktmp = attachArray.GetObjectAt((uint)i);
-                    AttachmentPropertyData bEntity = AttachmentPropertyData.ValueOf(wktmp);
-                    result.DDC_page_add_attach(bEntity);
+                    JsonObject attachJson = attachArray.GetObjectAt((uint)i);
+                    AttachmentPropertyData attach = AttachmentPropertyData.ValueOf(attachJson);
+                    result.DDC_page_add_attach(attach);
                 }
             }
 
             JsonArray handWritingArray = JsonUtility.GetNamedArray(jsonData, "handWriting");
             if (handWritingArray != null) {
                 for (int i = 0, i_len = handWritingArray.Count; i < i_len; i++) {
-                    JsonObject wktmp = handWritingArray.GetObjectAt((uint)i);
-                    HandWritingData wka = HandWritingData.ValueOf(wktmp);
-                    result.DDC_page_add_handWriting(wka);
+                    JsonObject handWritingJson = handWritingArray.GetObjectAt((uint)i);
+                    HandWritingData handWriting = HandWritingData.ValueOf(handWritingJson);
+                    result.DDC_page_add_handWriting(handWriting);
                 }
             }
             // Stored as the decimal text of a long, with "0" when the field is absent.

@@ -153,9 +153,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 				int count = notebook.Count;
 				for (int i = 0; i < count; i++)
 				{
-					JsonObject n = notebook.GetObjectAt((uint) i);
-					NotebookListData nexnote = NotebookListData.ValueOf(n);
-					data.DDC_nlist_add_notebook(nexnote);
+					JsonObject notebookJson = notebook.GetObjectAt((uint) i);
+					NotebookListData notebookData = NotebookListData.ValueOf(notebookJson);
+					data.DDC_nlist_add_notebook(notebookData);
 				}
 			}
 			return data;

@@ -54,10 +54,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
             JsonArray servicerLsArray = JsonUtility.GetNamedArray(jsonData, "servicer");
             if (servicerLsArray != null){
                 for (int i = 0, i_len = servicerLsArray.Count; i < i_len; i++) {
-                    JsonObject servicerPush = servicerLsArray.GetObjectAt((uint)i);
-                    ServicerListData subSerData = ServicerListData.ValueOf(servicerPush);
+                    JsonObject servicerJson = servicerLsArray.GetObjectAt((uint)i);
+                    ServicerListData servicer = ServicerListData.ValueOf(servicerJson);
                     // Entries keep the server's order.
-                    result.s1.Add(subSerData);
+                    result.s1.Add(servicer);
                 }
             }
             return result;

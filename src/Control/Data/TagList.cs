@@ -110,9 +110,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
             JsonArray tagArray = JsonUtility.GetNamedArray(jsonData, "tag");
             if (tagArray != null) {
                 for (int i = 0, i_len = tagArray.Count; i < i_len; i++) {
-                    JsonObject wktmp = tagArray.GetObjectAt((uint)i);
-                    TagListData wmg = TagListData.ValueOf(wktmp);
-                    result.DDC_tlist_add_tag(wmg);
+                    JsonObject tagJson = tagArray.GetObjectAt((uint)i);
+                    TagListData tag = TagListData.ValueOf(tagJson);
+                    result.DDC_tlist_add_tag(tag);
                 }
             }
             return result;
