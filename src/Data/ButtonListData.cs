@@ -7,26 +7,25 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Data {
         public int ButtonKind { get; set; }
 
         /// <summary>
-        /// Only kind 5 is the previous-page button. Any other value, including the default 0, is
-        /// treated as the next-page button.
+        /// Only PREVIOUS_PAGE_BUTTON is the previous-page button. Any other value, including the
+        /// default 0, is treated as the next-page button.
         /// </summary>
         public override ListDataKind GetListKind() {
-            int kind = this.ButtonKind;
-            if( kind == 5 ) {
+            if( this.ButtonKind == (int)ListDataKind.PREVIOUS_PAGE_BUTTON ) {
                 return ListDataKind.PREVIOUS_PAGE_BUTTON;
             }
             return ListDataKind.NEXT_PAGE_BUTTON;
         }
 
         /// <summary>
-        /// Returns 5 only for the exact, case-sensitive text "PreviousPageButton". Anything else,
-        /// including null, gives 6.
+        /// Returns PREVIOUS_PAGE_BUTTON only for the exact, case-sensitive text "PreviousPageButton".
+        /// Anything else, including null, gives NEXT_PAGE_BUTTON.
         /// </summary>
-        public int GetListkindFromParent( string flag ) {
-            if( flag == "PreviousPageButton" ) {
-                return 5;
+        public int GetListkindFromParent( string buttonName ) {
+            if( buttonName == "PreviousPageButton" ) {
+                return (int)ListDataKind.PREVIOUS_PAGE_BUTTON;
             }
-            return 6;
+            return (int)ListDataKind.NEXT_PAGE_BUTTON;
         }
     }
 }

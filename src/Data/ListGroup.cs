@@ -13,7 +13,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Data {
         /// reference uses the base one.
         /// </summary>
         public new IEnumerator<AbstractListData> GetEnumerator() {
-            return (IEnumerator<AbstractListData>)base.Items.GetEnumerator();
+            return base.Items.GetEnumerator();
         }
     }
 }

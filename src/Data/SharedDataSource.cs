@@ -62,11 +62,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Data
             int viewSize = (int)size;
             // Decimal places needed to reach three digits. An integer part of 1 gets 2 places, and
             // 10 gets 1 place.
-            int lvalue = 3 - (int)viewSize.ToString().Length;
-            if (lvalue > 0) {
-                viewSize = (int)(size * Math.Pow(10, lvalue));
-                size = viewSize / Math.Pow(10, lvalue);
-                string f = string.Format("F{0}", lvalue);
+            int decimalPlaces = 3 - viewSize.ToString().Length;
+            if (decimalPlaces > 0) {
+                viewSize = (int)(size * Math.Pow(10, decimalPlaces));
+                size = viewSize / Math.Pow(10, decimalPlaces);
+                string f = string.Format("F{0}", decimalPlaces);
                 this.FileSize = string.Format("{0} {1}",
                                               size.ToString(f),
                                               unit[unitCount]);

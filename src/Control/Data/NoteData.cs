@@ -40,12 +40,10 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
         private string s5 = "";
 
         // ノートページリスト
-        // 追加先：BugNo.6613(ver00-06-17 2014-05-19)
         [DataMember]
         private Dictionary<String, NotePageData> s6 = new Dictionary<String, NotePageData>();
 
         // ノートタグ情報
-        // 追加先：BugNo.6613(ver00-06-17 2014-05-19)
         [DataMember]
         private List<String> s7 = new List<String>();
 
@@ -80,7 +78,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
             set { this.s3 = value; }
         }
 
-        // BugNo.7772 「キャッシュ済み」能動的通知取込み対応 2014/8/26 Mod Start
         /// <summary>
         /// ノートブックタイトル
         /// 追加先：端末内データ保持情報
@@ -98,7 +95,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
                 SetProperty(ref this.s4, value);
             }
         }
-        // BugNo.7772 「キャッシュ済み」能動的通知取込み対応 2014/8/26 Mod End
 
         /// <summary>
         /// メタ情報同期日時
@@ -114,7 +110,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
         #region セッター、&ゲッター ページ用処理
         /// <summary>
         /// ノートページ数取得メソッド
-        /// 追加先：BugNo.6613(ver00-06-17 2014-05-19)
         /// </summary>
         public int DDC_note_pageCount
         {
@@ -127,7 +122,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 
         /// <summary>
         /// ノートタグ数取得メソッド
-        /// 追加先：BugNo.6613(ver00-06-17 2014-05-19)
         /// </summary>
         public int DDC_note_tagCount
         {
@@ -154,7 +148,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 
         /// <summary>
         /// ページ取得メソッド
-        /// 追加先：BugNo.6613(ver00-06-17 2014-05-19)
         /// </summary>
         /// <param name="pageNo">ページＮＯ</param>
         /// <returns>ページ情報を返す</returns>
@@ -230,7 +223,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
         #region タグ情報に関連するメソッド
         /// <summary>
         /// 格納する全てのタグを取得
-        /// 追加先：BugNo.6613(ver00-06-17 2014-05-19)
         /// </summary>
         public List<String> DDC_note_noteTags
         {
@@ -265,7 +257,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 
         /// <summary>
         /// タグを削除メソッド
-        /// 追加先：BugNo.6613(ver00-06-17 2014-05-19)
         /// </summary>
         public void DDC_note_remove_tagid(string tagId)
         {
@@ -288,7 +279,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 
         /// <summary>
         /// 特定タグ存在判定
-        /// 追加先：BugNo.6613(ver00-06-17 2014-05-19)
         /// </summary>
         public Boolean DDC_note_exist_tagId(string tagId)
         {
@@ -298,7 +288,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
         /// <summary>
         /// 指定リスト内タグがノートブックに存在するか判定
         /// パラメータリスト内1つでも存在ればtrue
-        /// 追加先：BugNo.6613(ver00-06-17 2014-05-19)
         /// </summary>
         /// <param name="tagIdList">判定したいタグIDリスト</param>
         public Boolean DDC_note_exist_tagId(List<string> tagIdList)
@@ -321,7 +310,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
 
         /// <summary>
         /// ノートデータ内すべての編集フラグをリセット
-        /// 追加先：ノート画面から別画面に遷移する際にリセットするフラグバグ修正（バグNo7475）
+        /// 追加先：ノート画面から別画面に遷移する際にリセットするフラグバグ修正
         /// </summary>
         public void ResetContentsEditFlag()
         {

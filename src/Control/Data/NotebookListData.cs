@@ -14,13 +14,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
     /// 端末内保持用ノートブック一覧情報
     /// </summary>
     [DataContract]
-    // BugNo.B06-060対応 2014/08/12 Add Start
     public class NotebookListData : AbstractListData, IExtensibleDataObject
-    // BugNo.B06-060対応 2014/08/12 Add End
     {
-        // BugNo.B06-060対応 2014/08/12 Add Start
         private bool isEditing = false;
-        // BugNo.B06-060対応 2014/08/12 Add End
          #region 画面保持用
 
         // ノートブック同期状況
@@ -75,7 +71,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
             get { return (NotebookSyncStatus)this.l1; }
         }
 
-        // BugNo.7772 「キャッシュ済み」能動的通知取込み対応 2014/8/26 Mod Start
         public void SetStatus(NotebookSyncStatus status)
         {
             // This writes the field directly, so no change is raised for DDC_nlist_status itself.
@@ -83,7 +78,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
             this.l1 = (int)status;
             this.OnPropertyChanged("DDC_nlist_icon_Uri");
         }
-        // BugNo.7772 「キャッシュ済み」能動的通知取込み対応 2014/8/26 Mod End
 
         // サムネイルパス
         public string DDC_nlist_thumbnailName
@@ -879,7 +873,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
         }
 
         // ノートブックデータバックアップ
-        // 追加先：BugNo.6613(ver00-06-17 2014-05-19)
         // 写真メモ編集不可対応 NotebookListData移動 Start
         public void SetNoteData(NoteData noteData)
         {
