@@ -97,11 +97,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
             // Opens just under the pressed button, left edges aligned.
             this.Top = point.Y + sender.ActualHeight; // ボタンの下に出す
 
-            string messageTag = DDCCode.GetFavoriteTagText();
+            string favoriteTagText = DDCCode.GetFavoriteTagText();
             // Matched by TagText; with duplicate texts only the first match moves.
             BrowseTagData favoriteBrowseData = _StoreData.Find(delegate (BrowseTagData item)
             {
-                return item.TagText == messageTag;
+                return item.TagText == favoriteTagText;
             });
 
             if (favoriteBrowseData != null)

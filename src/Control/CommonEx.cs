@@ -101,8 +101,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                 // gives 0x0A, 0xFF. An odd trailing digit stands alone, so "abc" gives 0xAB, 0x0C.
                 // A non-hex character throws FormatException, and an empty string gives an empty
                 // buffer.
-                int tmptmp = Convert.ToInt32(checkStr, 16);
-                Byte add = (byte)tmptmp;
+                int byteValue = Convert.ToInt32(checkStr, 16);
+                Byte add = (byte)byteValue;
                 addList.Add(add);
             }
 
@@ -221,29 +221,29 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                 throw new MCNPortBaseException();
             }
 
-            SymmetricKeyAlgorithmProvider sp = new SymmetricKeyAlgorithmProvider();
+            SymmetricKeyAlgorithmProvider provider = new SymmetricKeyAlgorithmProvider();
 
-            System.Security.Cryptography.AesCryptoServiceProvider acsp = new System.Security.Cryptography.AesCryptoServiceProvider();
-            acsp.BlockSize = 128;
+            System.Security.Cryptography.AesCryptoServiceProvider aes = new System.Security.Cryptography.AesCryptoServiceProvider();
+            aes.BlockSize = 128;
             // This is a starting size only. Assigning Key later resets KeySize to the key's
             // length, which must be 16, 24 or 32 bytes.
-            acsp.KeySize = 128;
+            aes.KeySize = 128;
 
             if (algorithm == SymmetricAlgorithmNames.AesEcb)
             {
                 // ECB keeps the algorithm's default padding, which is PKCS7.
-                acsp.Mode = System.Security.Cryptography.CipherMode.ECB;
+                aes.Mode = System.Security.Cryptography.CipherMode.ECB;
             }
             else
             {
-                acsp.Mode = System.Security.Cryptography.CipherMode.CBC;
+                aes.Mode = System.Security.Cryptography.CipherMode.CBC;
                 // No IV is set here. Callers set Algorithm.IV themselves when they need a specific
                 // one.
-                acsp.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
+                aes.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
             }
 
-            sp.internalAlgorithm = acsp;
-            return sp;
+            provider.internalAlgorithm = aes;
+            return provider;
         }
     }
 }

@@ -113,27 +113,27 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                     case DDCCode.MimeType.TIFF:
                         // Only the first attachment of the first page is used for the thumbnail
                         // and the photo date.
-                        AttachmentPropertyData apd = null;
+                        AttachmentPropertyData firstAttach = null;
                         firstPage.DDC_page_get_all_attachs();
-                        foreach (AttachmentPropertyData data2
+                        foreach (AttachmentPropertyData attach
                             in firstPage.DDC_page_get_all_attachs())
                         {
-                            apd = data2;
+                            firstAttach = attach;
                             break;
                         }
 
                         StorageFile outAttachmentFile = null;
                         try
                         {
-                            StorageFile TempFile = null;
-                            if (apd != null)
+                            StorageFile attachFile = null;
+                            if (firstAttach != null)
                             {
-                                TempFile = CacheDirectoryAccesor.GetAttachmentFileAsync(noteDir, apd, false);
-                                listData.DDC_nlist_shoteDate = apd.DDC_attach_exifPhotoDate;
+                                attachFile = CacheDirectoryAccesor.GetAttachmentFileAsync(noteDir, firstAttach, false);
+                                listData.DDC_nlist_shoteDate = firstAttach.DDC_attach_exifPhotoDate;
                             }
-                            if (TempFile != null)
+                            if (attachFile != null)
                             {
-                                outAttachmentFile = ImageControl.CreateThumbnailFile(noteDir, TempFile, null);
+                                outAttachmentFile = ImageControl.CreateThumbnailFile(noteDir, attachFile, null);
                             }
                         }
                         catch { }

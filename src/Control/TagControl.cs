@@ -184,29 +184,29 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
             }
 
             // 更新待ちのタグ情報を先にサーバへ反映する
-            var Elements_ = from item in LocalCacheManager.GetTagList().GetInternalTagData().Values 
+            var waitUpdateTags = from item in LocalCacheManager.GetTagList().GetInternalTagData().Values 
                             where DDCCode.TagSyncStatus.WaitUpdate == item.DDC_tlist_status
                             select item;
             // Renames queued while offline are sent before this create. UpdateTagAsync can itself
             // send queued deletes or fall through to CreateTagAsync. The first failure is returned
             // as is, and this tag keeps its current status. ToArray fixes the list first, because
             // each update changes the status this query filters on.
-            if(0 < Elements_.Count())
+            if(0 < waitUpdateTags.Count())
             {
                 // リストの内容を固定化する
-                foreach(TagListData TagListData_ in Elements_.ToArray())
+                foreach(TagListData TagListData_ in waitUpdateTags.ToArray())
                 {
-                    DDCCode.DataControlResultType EnumResult_;
+                    DDCCode.DataControlResultType result;
 
-                    EnumResult_ = UpdateTagAsync(TagListData_.DDC_tlist_tagId,
+                    result = UpdateTagAsync(TagListData_.DDC_tlist_tagId,
                                                  TagListData_.DDC_tlist_tagText,
                                                  false);
 
                     // タグ情報の更新に失敗した場合
-                    if(DDCCode.DataControlResultType.Normal != EnumResult_)
+                    if(DDCCode.DataControlResultType.Normal != result)
                     {
                         // キャッシュからタグ情報を消さない
-                        return EnumResult_;
+                        return result;
                     }
                 }
             }
@@ -272,16 +272,16 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                     }
 
                     // 作成したタグにIDと同名タグがローカルキャッシュに存在することを確認
-                    var Elements2 = from item in LocalCacheManager.GetTagList().GetInternalTagData().Values
+                    var sameIdTags = from item in LocalCacheManager.GetTagList().GetInternalTagData().Values
                                     where  (item.DDC_tlist_tagId == tagId.ToString())
                                         && !(DDCCode.TagSyncStatus.UnderRegist == item.DDC_tlist_status)
                                     select item;
 
                     // ローカルキャッシュにタグが格納されているか確認
-                    if( 0 < Elements2.Count())
+                    if( 0 < sameIdTags.Count())
                     {
                         // 取得したタグ情報を集計する
-                        TagListData tempTagListData = Elements2.ToList()[0];
+                        TagListData tempTagListData = sameIdTags.ToList()[0];
 
                         // 臨時IDを追加する
                         foreach(string item in tagListData.DDC_tlist_temporaryTagId )
@@ -621,15 +621,15 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                 if ( tagText != TagListData_.DDC_tlist_tagText )
                 {
                     // ローカルキャッシュ内から判別(削除待ち、削除中を無視して確認)
-                    foreach ( string tagId_ in TagList_.DDC_tlist_all_get_tagIds() )
+                    foreach ( string otherTagId in TagList_.DDC_tlist_all_get_tagIds() )
                     {
                         // The name clash check runs only when the name changes. Tags waiting for
                         // or under deletion are ignored, so a rename can take the name of a tag
                         // about to be deleted.
-                        if ( tagText                                    == TagList_.DDC_tlist_get_tag( tagId_ ).DDC_tlist_tagText &&
-                             tagId                                      != TagList_.DDC_tlist_get_tag( tagId_ ).DDC_tlist_tagId   &&
-                             TagList_.DDC_tlist_get_tag( tagId_ ).DDC_tlist_status != DDCCode.TagSyncStatus.WaitDelete             &&
-                             TagList_.DDC_tlist_get_tag( tagId_ ).DDC_tlist_status != DDCCode.TagSyncStatus.UnderDelete           )
+                        if ( tagText                                    == TagList_.DDC_tlist_get_tag( otherTagId ).DDC_tlist_tagText &&
+                             tagId                                      != TagList_.DDC_tlist_get_tag( otherTagId ).DDC_tlist_tagId   &&
+                             TagList_.DDC_tlist_get_tag( otherTagId ).DDC_tlist_status != DDCCode.TagSyncStatus.WaitDelete             &&
+                             TagList_.DDC_tlist_get_tag( otherTagId ).DDC_tlist_status != DDCCode.TagSyncStatus.UnderDelete           )
                         {
                             // 指定したテキストが存在したので作成を拒否する
                             return DDCCode.DataControlResultType.AlreadyRegistered;
@@ -686,26 +686,26 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                 }
 
                 // 削除待ちの項目を抜き出す
-                var Elements2 = from item in LocalCacheManager.GetTagList().GetInternalTagData().Values
+                var waitDeleteTagIds = from item in LocalCacheManager.GetTagList().GetInternalTagData().Values
                                 where DDCCode.TagSyncStatus.WaitDelete == item.DDC_tlist_status
                                 select item.DDC_tlist_tagId;
                 // Queued deletes are sent before the rename. The clash check above ignores tags
                 // waiting for deletion, so the new name may still belong to one of them. ToArray
                 // fixes the ids first, because each delete removes an entry from the collection
                 // the query reads. The first failing delete stops the rename with that result.
-                if ( 0 < Elements2.Count() )
+                if ( 0 < waitDeleteTagIds.Count() )
                 {
                     // リストの内容を固定化する
-                    foreach ( string tagId_ in Elements2.ToArray() )
+                    foreach ( string waitDeleteTagId in waitDeleteTagIds.ToArray() )
                     {
                         // 削除処理
-                        DDCCode.DataControlResultType EnumResult_ = DeleteTagAsync( tagId_, false );
+                        DDCCode.DataControlResultType result = DeleteTagAsync( waitDeleteTagId, false );
 
                         // タグ情報の削除に失敗した場合
-                        if ( DDCCode.DataControlResultType.Normal != EnumResult_ )
+                        if ( DDCCode.DataControlResultType.Normal != result )
                         {
                             // キャッシュからタグ情報を消さない
-                            return EnumResult_;
+                            return result;
                         }
                     }
                 }

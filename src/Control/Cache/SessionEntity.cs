@@ -359,9 +359,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache
         /// </summary>
         public static ICollection<string> GetSystemTagIdList()
         {
-            String[] cs = new String[_Instance.DDC_SystemTagIdList.Count];
-            _Instance.DDC_SystemTagIdList.Values.CopyTo(cs, 0);
-            return cs;
+            String[] systemTagIds = new String[_Instance.DDC_SystemTagIdList.Count];
+            _Instance.DDC_SystemTagIdList.Values.CopyTo(systemTagIds, 0);
+            return systemTagIds;
         }
         public static void ClearSystemTagIdList()
         {

@@ -50,12 +50,12 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
 		/// </summary>
 		public static String GetTemporaryTagID()
 		{
-			TagList tag = LocalCacheManager.GetTagList ();
-			if ( null == tag ) return null;
+			TagList tagList = LocalCacheManager.GetTagList ();
+			if ( null == tagList ) return null;
 
 			// With no cached tag list, or 1000 or more tags, no temporary ID is issued and callers
 			// receive null.
-			if ( 1000 <= tag.DDC_tlist_all_get_tagIds ().Count )
+			if ( 1000 <= tagList.DDC_tlist_all_get_tagIds ().Count )
 			{
 				return null;
 			}
@@ -77,11 +77,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
 		/// </summary>
 		public static String GetTemporaryNotebookID ()
 		{
-			NotebookList note = LocalCacheManager.GetNotebookList ();
-			if ( null == note ) return null;
+			NotebookList notebookList = LocalCacheManager.GetNotebookList ();
+			if ( null == notebookList ) return null;
 
 			// The cap is 20000 notebooks, and over it the result is null.
-			if ( 20000 <= note.DDC_nlist_get_all_notebookIds ().Count )
+			if ( 20000 <= notebookList.DDC_nlist_get_all_notebookIds ().Count )
 			{
 				return null;
 			}

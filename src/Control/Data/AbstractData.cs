@@ -82,13 +82,13 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
         {
             // Only data contract members of this object are copied. The result is a new instance
             // of the given type.
-            DataContractSerializer d = new DataContractSerializer(type);      
+            DataContractSerializer serializer = new DataContractSerializer(type);      
 
             MemoryStream stream = new MemoryStream();
-            d.WriteObject(stream, this);
+            serializer.WriteObject(stream, this);
             // Rewind so ReadObject starts from the beginning of what was written.
             stream.Seek(0, SeekOrigin.Begin);
-            object copyObj = d.ReadObject(stream);
+            object copyObj = serializer.ReadObject(stream);
 
             return copyObj;
         }
@@ -101,17 +101,17 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
         /// <param name="data">Data to be serialized.</param>
         protected static void SerializeAsync(StorageFile outFile, Type serialType, object data)
         {
-            MemoryStream av = new MemoryStream();
-            DataContractSerializer d = new DataContractSerializer(serialType);
+            MemoryStream buffer = new MemoryStream();
+            DataContractSerializer serializer = new DataContractSerializer(serialType);
 
             // Serialize into memory first, so the file is opened only after serialization has
             // succeeded.
-            d.WriteObject(av, data);
+            serializer.WriteObject(buffer, data);
 
             using (var stream = outFile.OpenStreamForWriteAsync())
             {
-                av.Seek(0, SeekOrigin.Begin);
-                av.CopyTo(stream);
+                buffer.Seek(0, SeekOrigin.Begin);
+                buffer.CopyTo(stream);
                 stream.Flush();
             }
         }
@@ -131,8 +131,8 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Data
             {
                 using (var inStream = inFile.OpenSequentialReadAsync())
                 {
-                    DataContractSerializer readS = new DataContractSerializer(serialType);
-                    data = readS.ReadObject(inStream.AsStreamForRead());
+                    DataContractSerializer serializer = new DataContractSerializer(serialType);
+                    data = serializer.ReadObject(inStream.AsStreamForRead());
                 }
             }
             catch

@@ -2216,14 +2216,14 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Rest
             {
                 // resultを取得
                 JsonObject responseDataObject = responseData.GetObject();
-                JsonObject resultNode = null;
+                JsonObject statusNode = null;
 
                 // JSON without status.returnCode is treated as malformed and throws WDCE0008, even
                 // when the HTTP status is an error.
-                resultNode = JsonUtility.GetNamedObject(responseDataObject, "status");
-                if (resultNode != null)
+                statusNode = JsonUtility.GetNamedObject(responseDataObject, "status");
+                if (statusNode != null)
                 {
-                    returnCode = JsonUtility.GetNamedInt32(resultNode, "returnCode", int.MaxValue);
+                    returnCode = JsonUtility.GetNamedInt32(statusNode, "returnCode", int.MaxValue);
                 }
                 
                 if (int.MaxValue == returnCode)
