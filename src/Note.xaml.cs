@@ -364,7 +364,6 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
             {
                 return;
             }
-            this.isDoubleClick = true;
 
             if ((DateTime.Now - this.beforeTouchTime).TotalMilliseconds <= 1000 && !this.isDoubleTouch)
             {
@@ -380,6 +379,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop
             {
                 return;
             }
+            this.isDoubleClick = true;
 
             //ダブルクリックのイベントハンドラ一時掃除
             this.MouseDoubleClick -= this.Note_MouseDoubleClick;

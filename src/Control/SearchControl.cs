@@ -589,17 +589,18 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
                         }
                         else
                         {
-                            // ANDの場合は、最初のタグの結果を格納し、以降のタグで結果に含まれないノートを記録する
+                            // ANDの場合は、最初のタグの結果を格納する
                             if (isFirstTagCheck)
                             {
                                 resultCachePanel.Add(listData);
                             }
-                            else if (!isExistsSameNote)
-                            {
-                                someUseNotebookList.Add(listData);
-                            }
                         }
                     }
+                }
+                // ANDの場合は、以降のタグを持たない結果のノートを記録する
+                if (!isFirstTagCheck && condition.ConditionBranch == TagSearchCondBranchType.AndCondition)
+                {
+                    someUseNotebookList.AddRange(resultCachePanel.Where(target => !noteDataList.Exists(noteData => noteData.NotebookId == target.DDC_nlist_notebookId)));
                 }
                 isFirstTagCheck = false;
             } 

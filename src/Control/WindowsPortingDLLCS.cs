@@ -1560,10 +1560,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control
 
             PortingBuffer b = this.internalBuffer as PortingBuffer;
 
-            // codeUnitCount counts UTF-16 characters of the decoded buffer, not bytes. A count
-            // past the decoded length throws ArgumentOutOfRangeException.
-            value = System.Text.Encoding.UTF8.GetString(b.Buffer);
-            value = value.Substring(0, (int)codeUnitCount);
+            // codeUnitCount counts UTF-8 bytes of the loaded buffer, as LoadAsync returns them. A
+            // count past the buffer throws ArgumentOutOfRangeException.
+            value = System.Text.Encoding.UTF8.GetString(b.Buffer, 0, (int)codeUnitCount);
             return value;
         }
     }

@@ -432,11 +432,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 string oldName = null;
 
                 // If the list entry cannot be locked, the attachment is left untouched and the
-                // call still reports success.
+                // call reports failure, so the change stays pending.
                 if (!Control.Cache.LocalCacheManager.GetUpdateNoteListData(_notebookId, ref noteList))
                 {
                     // 成功しない時は、処理終了
-                    return true;
+                    return false;
                 }
 
                 // The finally releases the list lock on every path after it was taken, including

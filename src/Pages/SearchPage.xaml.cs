@@ -1668,7 +1668,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Pages
                 // ただのオフラインモード
                 if (isAllTemporaryId)
                 {
-                    isOfflineMode = false;
+                    isOfflineMode = true;
                 }
                 else
                 {

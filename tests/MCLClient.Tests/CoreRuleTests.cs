@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control;
+using Pelvitia.MyCloudBoard.Device.Desktop.Control.Cache;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Common;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Data;
 using Pelvitia.MyCloudBoard.Device.Desktop.Control.Rest;
@@ -51,6 +52,65 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Tests
 
                 Assert.Equal(0, Task.WaitAny(new[] { copy }, System.TimeSpan.FromSeconds(30)));
                 Assert.IsAssignableFrom<System.IO.IOException>(copy.Exception.InnerException);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void TemporaryIdsAskedForAtOnceDiffer()
+        {
+            Task<string>[] asks = Enumerable.Range(0, 8).Select(_ => Task.Factory.StartNew(() => Numbering.GetTemporaryContentsID(), TaskCreationOptions.LongRunning)).ToArray();
+
+            Assert.Equal(asks.Length, asks.Select(ask => ask.Result).Distinct().Count());
+        }
+
+        [Fact]
+        public void AnAndTagSearchOfTheCacheKeepsOnlyNotesWithEveryTag()
+        {
+            NotebookList notes = new NotebookList();
+            TagList tags = new TagList();
+            foreach (string notebookId in new[] { "1", "2", "3" })
+            {
+                notes.GetInternalNotebookData().Add(notebookId, new NotebookListData { DDC_nlist_notebookId = notebookId });
+            }
+            SearchTagCondition condition = new SearchTagCondition();
+            foreach (string[] tagAndNotes in new[] { new[] { "10", "1", "2" }, new[] { "20", "2", "3" } })
+            {
+                TagListData tag = new TagListData { DDC_tlist_tagId = tagAndNotes[0] };
+                tag.DDC_tlist_add_TagUseNoteData(new TagUseNoteData { NotebookId = tagAndNotes[1] });
+                tag.DDC_tlist_add_TagUseNoteData(new TagUseNoteData { NotebookId = tagAndNotes[2] });
+                tags.GetInternalTagData().Add(tag.DDC_tlist_tagId, tag);
+                condition.AddTagList(tag.DDC_tlist_tagId);
+            }
+            LocalCacheManager.InitNotebookListCache(notes);
+            LocalCacheManager.InitTagListCache(tags);
+            try
+            {
+                SearchResultEntity result = SearchControl.SearchTagAsync(condition, true);
+
+                Assert.Equal(new[] { "2" }, result.resultNotebookList.Select(note => note.DDC_nlist_notebookId));
+            }
+            finally
+            {
+                LocalCacheManager.InitNotebookListCache(null);
+                LocalCacheManager.InitTagListCache(null);
+            }
+        }
+
+        [Fact]
+        public void ReadingUtf8TextTakesTheBytesThatWereLoaded()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            try
+            {
+                System.IO.File.WriteAllText(file, "メモ", new System.Text.UTF8Encoding(false));
+                using (DataReader reader = new DataReader(new StorageFile(file).OpenSequentialReadAsync()))
+                {
+                    Assert.Equal("メモ", reader.ReadString(reader.LoadAsync(1024)));
+                }
             }
             finally
             {

@@ -60,11 +60,11 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
 				return null;
 			}
 
-			// The ID is the local time to the millisecond. The 1 ms pause keeps calls one after
-			// another from reading the same millisecond.
-			System.Threading.Thread.Sleep ( System.TimeSpan.FromMilliseconds ( 1 ) );
+			// The ID is the local time to the millisecond. The 1 ms pause, taken under the lock,
+			// keeps calls one after another or at once from reading the same millisecond.
 			lock ( _TagIdLock )
 			{
+				System.Threading.Thread.Sleep ( System.TimeSpan.FromMilliseconds ( 1 ) );
 				// The leading '-' is what IsTemporaryId tests, and it keeps these apart from
 				// server IDs, which are built from non-negative numbers.
 				return System.DateTime.Now.ToString ( "-yyyyMMddHHmmssfff" );
@@ -86,9 +86,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
 				return null;
 			}
 
-			System.Threading.Thread.Sleep ( System.TimeSpan.FromMilliseconds ( 1 ) );
 			lock ( _NotebookIdLock )
 			{
+				System.Threading.Thread.Sleep ( System.TimeSpan.FromMilliseconds ( 1 ) );
 				return System.DateTime.Now.ToString ( "-yyyyMMddHHmmssfff" );
 			}
 		}
@@ -99,9 +99,9 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Common
 		/// </summary>
 		public static String GetTemporaryContentsID ()
 		{
-			System.Threading.Thread.Sleep ( System.TimeSpan.FromMilliseconds ( 1 ) );
 			lock ( _ContentsIdLock )
 			{
+				System.Threading.Thread.Sleep ( System.TimeSpan.FromMilliseconds ( 1 ) );
 				return System.DateTime.Now.ToString ( "-yyyyMMddHHmmssfff" );
 			}
 		}

@@ -273,7 +273,7 @@ namespace Pelvitia.MyCloudBoard.Device.Desktop.Control.Setting
             {
                 if (_CommonSetting != null)
                 {
-                    return _CommonSetting;
+                    return _CommonSetting.DeepCopy();
                 }
             }
 
